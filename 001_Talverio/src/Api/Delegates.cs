@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace Talverio.Api
+{
+	/// <summary>
+	/// Builds a value of type R from response headers alone.
+	/// </summary>
+	public delegate R HeadersExtractor<R>(WebHeaderCollection headers);
+}
