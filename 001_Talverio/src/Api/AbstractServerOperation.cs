@@ -6,12 +6,8 @@ using Talverio.Http;
 
 namespace Talverio.Api
 {
-	public delegate void UploadProgressHandler (object sender, ProgressEventArgs e);
-	public delegate void UploadFinishHandler (object sender, ProgressEventArgs e);
 	public delegate void DownloadProgressHandler (object sender, ProgressEventArgs e);
 	public delegate void DownloadStartHandler (object sender, ProgressEventArgs e);
-	public delegate void UploadStartHandler (object sender, ProgressEventArgs e);
-	public delegate void OperationFinishHandler (object sender, EventArgs e);
 
 	/// <summary>
 	/// Base for one request's lifecycle. Execute runs once, then the first of FinishSuccessfully,

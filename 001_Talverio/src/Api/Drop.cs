@@ -6,7 +6,7 @@ namespace Talverio.Api
 	/// <summary>
 	/// Represents a particular drop.
 	/// </summary>
-	public class Drop
+	public partial class Drop
 	{
 		[JsonProperty("code")]
 		public string Code { get; set; }

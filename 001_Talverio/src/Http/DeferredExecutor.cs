@@ -1,5 +1,4 @@
 using System.Net;
-using Talverio.Http.Exceptions;
 using Talverio.Internal.Protocol;
 
 namespace Talverio.Http {
