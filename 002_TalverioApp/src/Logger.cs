@@ -5,6 +5,11 @@ using Talverio.App.Gui;
 
 namespace Talverio.App {
     /// <summary>
+    /// Ordered from the most verbose to the most severe, as Logger compares them.
+    /// </summary>
+    public enum LogLevel { Trace, Debug, Info, Warn, Error }
+
+    /// <summary>
     /// In-app trace logger. Messages below Level are discarded.
     /// </summary>
     public class Logger

@@ -163,7 +163,7 @@ namespace Talverio.App.Gui
 
 				switch (account.AccountType)
 				{
-					case AccountType.PRO:
+					case AccountType.Pro:
 						this.accountTypeValueLabel.Content = Strings.AccountWindow_Label_AccountType_Pro;
 						this.accountTypeValueLabel.Foreground = Brushes.DarkGreen;
 						this.accountTypeExpiresLabel.ResizeHeight(28);
@@ -173,7 +173,7 @@ namespace Talverio.App.Gui
 						this.teamInfoPanel.Visibility = System.Windows.Visibility.Collapsed;
 						break;
 
-					case AccountType.FREE:
+					case AccountType.Regular:
 						this.accountTypeValueLabel.Content = Strings.AccountWindow_Label_AccountType_Regular;
 						this.accountTypeValueLabel.Foreground = SystemColors.WindowTextBrush;
 						this.accountTypeExpiresLabel.ResizeHeight(0);
@@ -181,7 +181,7 @@ namespace Talverio.App.Gui
 						this.teamInfoPanel.Visibility = System.Windows.Visibility.Collapsed;
 						break;
 
-					case AccountType.TEAM:
+					case AccountType.Teams:
 						this.teamInfoPanel.Visibility = System.Windows.Visibility.Visible;
 						this.accountTypeValueLabel.Content = Strings.AccountWindow_Label_AccountType_Team;
 						this.accountTypeValueLabel.Foreground = Brushes.DarkGreen;

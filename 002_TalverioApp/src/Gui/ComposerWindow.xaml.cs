@@ -159,18 +159,18 @@ namespace Talverio.App.Gui
 
             DropNoteType noteType;
             // The combo indices must match the order of the items in ComposerWindow.xaml: 0 is
-            // Auto-detect, 1 JavaScript, 2 HTML, 3 Plain text. An unknown index falls back to
-            // auto-detect.
+            // Plain text, 1 Code, 2 Markdown, 3 Textile. An unknown index falls back to plain
+            // text.
             switch (typeCombo.SelectedIndex)
             {
-                case 1: noteType = DropNoteType.JAVASCRIPT;
+                case 1: noteType = DropNoteType.Code;
                         break;
-                case 2: noteType = DropNoteType.HTML;
+                case 2: noteType = DropNoteType.Markdown;
                         break;
-                case 3: noteType = DropNoteType.PLAIN_TEXT;
+                case 3: noteType = DropNoteType.Textile;
                         break;
                 case 0:
-                default: noteType = DropNoteType.AUTO_DETECT;
+                default: noteType = DropNoteType.Plain;
                          break;
             }
 

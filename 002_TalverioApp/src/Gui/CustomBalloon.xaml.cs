@@ -9,7 +9,7 @@ using System.Windows.Controls.Primitives;
 using Talverio.App.I18n;
 using Talverio.App.Util;
 
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace Talverio.App.Gui
 {

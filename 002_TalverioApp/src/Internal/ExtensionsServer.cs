@@ -76,17 +76,17 @@ namespace Talverio.App.Internal {
             // error is also shown.
             if (!Windroplr.AreUserCredentialsSet) {
                 NotificationController.Default.Error(Strings.Error_Title_AccountNotConfigured, Strings.Error_Message_AccountNotConfigured);
-                var response = new ErrorResponse(message.Id, "Login required.", ErrorResponse.ErrorCode.ApplicationError);
-                args.Endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.Error, response));
+                var response = new ErrorResponse(message.Id, "Login required.", ErrorResponse.ErrorCode.SignInRequired);
+                args.Endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.ErrorResponse, response));
                 return;
             }
 
             try {
-                // Message types other than Drop and ListDrops get no reply.
+                // Message types other than DropFilesRequest and ListDropsRequest get no reply.
                 switch (type) {
-                    case MessageType.Drop:
+                    case MessageType.DropFilesRequest:
                         ProcessDropRequest(message as DropFilesRequest, args.Endpoint); break;
-                    case MessageType.ListDrops:
+                    case MessageType.ListDropsRequest:
                         ProcessListDrops(message as ListDropsRequest, args.Endpoint); break;
                 }
             } catch (Exception ex) {
@@ -112,7 +112,7 @@ namespace Talverio.App.Internal {
                             // Progress is cast to uint, so the helper's value is expected to be
                             // non-negative and within MaxProgress.
                             response.Progress = (uint)RequestUtils.Progress(uploadArgs);
-                            endpoint.Send(ProtocolUtils.CreateMessage<DropFilesResponse>(MessageType.DropResponse, response));
+                            endpoint.Send(ProtocolUtils.CreateMessage<DropFilesResponse>(MessageType.DropFilesResponse, response));
                         }
                     };
                     _dropController.OperationFinish += delegate(object senderObj, EventArgs uploadArgs)
@@ -129,7 +129,7 @@ namespace Talverio.App.Internal {
                                 response.Error = operation.ErrorDetails;
                                 Logger.InfoFormat("Error uploading the file:[{0}].", operation.Title);
                             }
-                            endpoint.Send(ProtocolUtils.CreateMessage<DropFilesResponse>(MessageType.DropResponse, response));
+                            endpoint.Send(ProtocolUtils.CreateMessage<DropFilesResponse>(MessageType.DropFilesResponse, response));
                             // This is logged even when the upload failed.
                             Logger.Debug(string.Format("ReqId:[{0}] was uploaded with success.", response.Id));
                         }
@@ -164,14 +164,14 @@ namespace Talverio.App.Internal {
                         }
                     }
                 } else {
-                    // An empty file list is reported to the caller through the catch below as a
-                    // LocalError.
+                    // An empty file list is reported to the caller through the catch below as an
+                    // Unexpected error.
                     throw new Exception("DropRequest without files to upload.");
                 }
             } catch (Exception ex) {
                 if (endpoint.IsPipeConnected) {
-                    var error = new ErrorResponse(req.Id, ex, ErrorResponse.ErrorCode.LocalError);
-                    endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.Error, error));
+                    var error = new ErrorResponse(req.Id, ex, ErrorResponse.ErrorCode.Unexpected);
+                    endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.ErrorResponse, error));
                 }
                 Logger.Error("Error processing DropRequest.", ex);
             }
@@ -204,8 +204,8 @@ namespace Talverio.App.Internal {
                 operation.Execute();
             } catch (Exception ex) {
                 if (endpoint.IsPipeConnected) {
-                    var error = new ErrorResponse(req.Id, ex, ErrorResponse.ErrorCode.LocalError);
-                    endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.Error, error));
+                    var error = new ErrorResponse(req.Id, ex, ErrorResponse.ErrorCode.Unexpected);
+                    endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.ErrorResponse, error));
                 }
                 Logger.Error("Error getting drop list.", ex);
             }

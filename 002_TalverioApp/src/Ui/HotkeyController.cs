@@ -13,6 +13,8 @@ namespace Talverio.App.Ui
 {
     public partial class HotkeyController
     {
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(HotkeyController));
+
         #region Constants
         /// <summary>
         /// Each hotkey has its own bit, so SetupKeyboardHooks can report several failures in one

@@ -1,9 +1,11 @@
+extern alias NotifyIconCore;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using NotifyIconCore::H.NotifyIcon.Core;
 using Talverio.Api;
 using Talverio.App.Util;
 using Talverio.App.Hook;
@@ -274,13 +276,12 @@ namespace Talverio.App.Ui
             {
                 // Reference comparison against the shared static icon, which is how the code tells
                 // that the error state is still the one being shown.
-                if (TaskbarIcon.Icon == ErrorIcon)
+                if (TaskbarIcon.TrayIcon.Icon == ErrorIcon.Handle)
                 {
-                    TaskbarIcon.HideBalloonTip();
                     ResetIcon();
                 }
             };
-            TaskbarIcon.Icon = ErrorIcon;
+            TaskbarIcon.UpdateIcon(ErrorIcon);
             if(message != null)
                 trayIconPopup.UpdateText(message);
             timer.Start();
@@ -289,7 +290,7 @@ namespace Talverio.App.Ui
 
         public void SwitchToDisabledIcon(string message = null)
         {
-            TaskbarIcon.Icon = DisabledIcon;
+            TaskbarIcon.UpdateIcon(DisabledIcon);
             if(message != null)
                 trayIconPopup.UpdateText(message);
         }
@@ -306,14 +307,14 @@ namespace Talverio.App.Ui
                 return;
             }
             trayIconPopup.UpdateText(Windroplr.AppName + " " + Windroplr.Version);
-            TaskbarIcon.Icon = IdleIcon;
+            TaskbarIcon.UpdateIcon(IdleIcon);
         }
         
 
         public void ShowInfoTip(string title, string message)
         {
             if (!TaskbarIcon.IsDisposed)
-                TaskbarIcon.ShowBalloonTip(title, message, BalloonIcon.Info);
+                TaskbarIcon.ShowNotification(title, message, NotificationIcon.Info);
         }
 
         
@@ -321,7 +322,7 @@ namespace Talverio.App.Ui
         {
             if (!TaskbarIcon.IsDisposed)
             {
-                TaskbarIcon.ShowBalloonTip(title, message, BalloonIcon.Warning);
+                TaskbarIcon.ShowNotification(title, message, NotificationIcon.Warning);
                 SwitchToErrorIcon(message);
             }
         }
@@ -331,7 +332,7 @@ namespace Talverio.App.Ui
         {
             if (!TaskbarIcon.IsDisposed)
             {
-                TaskbarIcon.ShowBalloonTip(title, message, BalloonIcon.Error);
+                TaskbarIcon.ShowNotification(title, message, NotificationIcon.Error);
                 SwitchToErrorIcon(message);
             }
         }
@@ -343,7 +344,8 @@ namespace Talverio.App.Ui
             TaskbarIcon.UseLayoutRounding = true;
             
             TaskbarIcon.ToolTipText = String.Format("{0} {1}", Windroplr.AppName, Windroplr.Version);
-            TaskbarIcon.Icon = IdleIcon;
+            TaskbarIcon.ForceCreate(false);
+            TaskbarIcon.UpdateIcon(IdleIcon);
 
             DropCreationController.UploadStart += DropCreationController_UploadStart;
             DropCreationController.UploadProgress += DropCreationController_UploadProgress;
@@ -934,7 +936,7 @@ namespace Talverio.App.Ui
             // Reset the animation state for each new upload so the frame comparison starts from
             // frame 0.
             currentProgressImageIndex = 0;
-            TaskbarIcon.Icon = ProgressIcons[0];
+            TaskbarIcon.UpdateIcon(ProgressIcons[0]);
         }
         
         /// <summary>
@@ -987,7 +989,7 @@ namespace Talverio.App.Ui
                 {
                     // progress is actually making headway, so update the frame
                     currentProgressImageIndex++;
-                    TaskbarIcon.Icon = ProgressIcons[currentProgressImageIndex];
+                    TaskbarIcon.UpdateIcon(ProgressIcons[currentProgressImageIndex]);
 
                     if (!progressTimer.Enabled)
                     {
@@ -1157,19 +1159,19 @@ namespace Talverio.App.Ui
         {
             switch (drop.Type)
             {
-                case DropType.LINK:
+                case DropType.Link:
                     return new System.Windows.Controls.Image { Source = DropLinkIcon };
-                case DropType.NOTE:
+                case DropType.Note:
                     return new System.Windows.Controls.Image { Source = DropNoteIcon };
-                case DropType.AUDIO:
+                case DropType.Audio:
                     return new System.Windows.Controls.Image { Source = DropAudioIcon };
-                case DropType.VIDEO:
+                case DropType.Video:
                     return new System.Windows.Controls.Image { Source = DropVideoIcon };
-                case DropType.IMAGE:
+                case DropType.Image:
                     return new System.Windows.Controls.Image { Source = DropImageIcon };
                 // Stored files have no dedicated type icon, so archives are recognised by their
                 // title's extension instead.
-                case DropType.STORE:
+                case DropType.File:
                     if (HasArchiveExtension(drop.Title))
                         return new System.Windows.Controls.Image { Source = DropArchiveIcon };
                     else

@@ -77,7 +77,7 @@ namespace Talverio.App.Util
         }
     }
 
-    public class AnimationUtils
+    public static class AnimationUtils
     {
         /// <summary>
         /// Cached instances of animation params
@@ -88,8 +88,6 @@ namespace Talverio.App.Util
         /// </summary>
         private static readonly AnimationParams CachedFadeInAnimation  = new AnimationParams{ EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn };
 
-        private AnimationUtils() { }
-
         /// <summary>
         /// When true, each helper jumps straight to its final value with no animation.
         /// </summary>
@@ -99,7 +97,7 @@ namespace Talverio.App.Util
             set;
         }
 
-        public static void AnimatedProgress( ProgressBar progress, Double target, AnimationParams config = null )
+        public static void AnimatedProgress( this ProgressBar progress, Double target, AnimationParams config = null )
         {
             if( IsDisabled )
             {
@@ -259,7 +257,7 @@ namespace Talverio.App.Util
             Resize( element, new Size( targetWidth, element.Height ), windowToCenter, config );
         }
 
-        public static void ResizeHeight( FrameworkElement element, double targetHeight, Window windowToCenter = null, AnimationParams config = null )
+        public static void ResizeHeight( this FrameworkElement element, double targetHeight, Window windowToCenter = null, AnimationParams config = null )
         {
             Resize( element, new Size( element.Width, targetHeight ), windowToCenter, config );
         }

@@ -3,6 +3,9 @@ using Ionic.Zip;
 
 namespace Talverio.App.Util
 {
+    public delegate void ZipCompleteHandler(object sender, ZipSuccessfulEventArgs e);
+    public delegate void ZipFailedHandler(object sender, EventArgs e);
+
     public class ZipSuccessfulEventArgs : EventArgs
     {
         /// <summary>

@@ -5,6 +5,11 @@ using Talverio.Api.Utils;
 
 namespace Talverio.App.Version
 {
+    public interface IApplicationUpdateEventListener
+    {
+        void UpdateAvailable(Talverio.Api.Utils.AppVersion version);
+    }
+
     public class UpdateChecker
     {
         private static readonly Uri URI                        = new Uri("http://updates.example/windows_version");
