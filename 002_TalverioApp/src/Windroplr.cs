@@ -18,6 +18,7 @@ using Talverio.App.Classes.Util;
 using Talverio.App.Forms;
 using Talverio.App.Gui;
 using Talverio.App.I18n;
+using Talverio.App.Internal;
 using Talverio.App.Properties;
 using Talverio.App.Ui;
 using Talverio.App.Util;
@@ -47,6 +48,8 @@ namespace Talverio.App
             { ServerEnvironment.Production, new EnvironmentInfo("YOUR_APP_KEY", "YOUR_APP_SECRET", "https://api.filedrop.example/") },
             { ServerEnvironment.Development, new EnvironmentInfo("app_2_publickey", "app_2_privatekey", "http://sandbox.filedrop.example:8069/") }
         };
+
+        private static readonly string ExtensionsPipeId = "TalverioES_NamedPipe";
 
         private static string LoggerConfigFile = "log4net-config.xml";
         private static ILog Logger = LogManager.GetLogger("Windroplr");
@@ -87,7 +90,7 @@ namespace Talverio.App
 
         public static void Launch(SingleInstance instance, string[] args)
         {
-            string locale = "en-US";
+            string locale = null;
             bool devFlag = false;
 
             DebugEnabled = false;
@@ -113,8 +116,7 @@ namespace Talverio.App
                 }
             }
 
-            // The locale is initialised to "en-US" and only set from "/locale=", so it is never
-            // null here and ForceLocale is not read.
+            // "/locale=" wins over a stored ForceLocale; with neither, the system's locale stays.
             if (locale == null && !string.IsNullOrEmpty(Settings.Default.ForceLocale))
             {
                 locale = Settings.Default.ForceLocale;
@@ -203,6 +205,10 @@ namespace Talverio.App
             instance.PipeServer.RequestReceived += HandleArgumentsReceived;
             instance.ListenForArgumentsFromOtherInstances();
 
+            // Serves the extensions, such as the Outlook add-in, that upload through the app.
+            var extensionsServer = new ExtensionsServer(ExtensionsPipeId);
+            extensionsServer.Start();
+
             // The limits are 10 MB minimum and 80 MB maximum. A failure is logged only and does
             // not stop start-up.
             bool workingSetResult = SetProcessWorkingSetSize(GetCurrentProcess(), new IntPtr(10 * 1024 * 1024), new IntPtr(80 * 1024 * 1024));
@@ -218,6 +224,7 @@ namespace Talverio.App
             // Blocks until the application exits; the service is cleaned up only after that.
             launcher.Run();
 
+            extensionsServer.Stop();
             Windroplr.DefaultService.Cleanup();
         }
 

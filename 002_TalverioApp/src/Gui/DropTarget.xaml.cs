@@ -82,7 +82,7 @@ namespace Talverio.App.Gui
             TrayIconController.TaskbarIcon.TrayLeftMouseUp += (sender, e) => ToggleVisibility();
 
             EventHandler<KeyPressedEventArgs> onKeyPressed = KeyboardHook_KeyPressed;
-            HotkeyController.SetupKeyboardHooks(onKeyPressed);
+            HotkeyHelper.SetupHotkeysAndDisplayErrorsIfFailed(HotkeyController, onKeyPressed);
 
             // A Windows Forms timer ticks on the thread that created it, so FadeTimerTick can
             // change Opacity without dispatching.

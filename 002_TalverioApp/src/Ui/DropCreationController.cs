@@ -336,10 +336,9 @@ namespace Talverio.App.Ui
 					}
 				};
 				archiver.ZipFailed += delegate(object s, EventArgs e) {
-					// ZipFailed is not forwarded here; only the busy state is cleared and Clear
-					// raised.
 					IsBusy = false;
 					OnClear();
+					OnZipFailed(this, e);
 				};
 				try {
 					// Set before zipping starts so that a second request made during zipping is

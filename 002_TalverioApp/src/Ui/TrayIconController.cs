@@ -432,7 +432,7 @@ namespace Talverio.App.Ui
                 debugConsole.Icon = MenuDebugConsoleIcon;
                 debugConsole.Header = "Console";
 
-                debug.Click += (s, e) => DebugWindow.Instance.Activate();
+                debugConsole.Click += (s, e) => DebugWindow.Instance.Activate();
                 debug.Items.Add(debugConsole);
             }
 
