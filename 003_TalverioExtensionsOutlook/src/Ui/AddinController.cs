@@ -304,7 +304,7 @@ namespace Talverio.Extensions.Outlook.Ui
                     client.DataReceived += dataReceived += (sender, args) =>
                     {
                         // Read the response from the server
-                        MessageType msgType = MessageType.UploadFile;
+                        MessageType msgType = MessageType.DropFilesRequest;
                         Message msg = ProtocolUtils.Convert(args.Data, out msgType);
 
                         switch (msgType)
@@ -340,7 +340,7 @@ namespace Talverio.Extensions.Outlook.Ui
                                 Logger.Error(string.Format("Operation error: {0} - Code: {1}", error.Error, error.Code));
                                 break;
 
-                            case MessageType.UploadFileResponse:
+                            case MessageType.DropFilesResponse:
                                 DropFilesResponse uploadResponse = msg as DropFilesResponse;
                                 if (uploadResponse.Finished)
                                 {
@@ -381,7 +381,7 @@ namespace Talverio.Extensions.Outlook.Ui
                     client.Connect();
                     // ShowDialog below blocks until a handler closes the window on a finished or
                     // error response. Only then is the pipe disconnected.
-                    string message = ProtocolUtils.CreateMessage(MessageType.UploadFile, request);
+                    string message = ProtocolUtils.CreateMessage(MessageType.DropFilesRequest, request);
                     client.Send(message);
 
                     // Display an update status window

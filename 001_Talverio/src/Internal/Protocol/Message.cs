@@ -123,7 +123,9 @@ namespace Talverio.Internal.Protocol
         {
             Unknown = 0,
             Unexpected = 1,
-            SignInRequired = 2
+            SignInRequired = 2,
+            PluginTypeNotSupported = 3,
+            FileDoesNotExist = 4
         }
     }
 
