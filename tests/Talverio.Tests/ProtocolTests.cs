@@ -1,4 +1,7 @@
+using System;
+using System.Threading;
 using Talverio.Internal.Protocol;
+using Talverio.IO;
 using Xunit;
 
 namespace Talverio.Tests
@@ -6,14 +9,91 @@ namespace Talverio.Tests
     public class ProtocolTests
     {
         [Fact]
-        public void ConvertGivesBackTheRequestSent()
+        public void PipeServerAnswersARequestOnItsEndpoint()
         {
-            var request = new DropFilesRequest();
-            request.Files.Add("a.txt");
+            string pipeId = "TalverioTests_" + Guid.NewGuid().ToString("N");
+            var server = new NamedPipeServer(pipeId);
+            server.RequestReceived += (s, e) =>
+            {
+                MessageType type;
+                var request = (DropFilesRequest)ProtocolUtils.Convert(e.Data, out type);
+                var response = new DropFilesResponse(request.Id, request.Files[0]) { Finished = true, Success = true, DropUrl = "http://drop/1" };
+                e.Endpoint.Send(ProtocolUtils.CreateMessage(MessageType.DropFilesResponse, response));
+            };
+            server.Start();
+
+            string reply = null;
+            var replied = new ManualResetEvent(false);
+            var sent = new DropFilesRequest();
+            sent.Files.Add("report.pdf");
+            try
+            {
+                using (var client = new NamedPipeClient(pipeId))
+                {
+                    client.DataReceived += (s, e) => { reply = e.Data; replied.Set(); };
+                    ConnectWhenListening(client);
+                    client.Send(ProtocolUtils.CreateMessage(MessageType.DropFilesRequest, sent));
+                    Assert.True(replied.WaitOne(10000));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            MessageType replyType;
+            var answer = Assert.IsType<DropFilesResponse>(ProtocolUtils.Convert(reply, out replyType));
+            Assert.Equal(sent.Id, answer.Id);
+            Assert.Equal("report.pdf", answer.File);
+            Assert.Equal("http://drop/1", answer.DropUrl);
+            Assert.False(server.IsRunning);
+        }
+
+        private static void ConnectWhenListening(NamedPipeClient client)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    client.Connect();
+                    return;
+                }
+                catch (Exception) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        [Fact]
+        public void ConvertGivesBackEachMessageType()
+        {
+            var messages = new Message[] { new DropFilesRequest(), new DropFilesResponse("1", "a.txt"), new ListDropsRequest(),
+                new ListDropsResponse("2"), new ErrorResponse("3", "failed", ErrorResponse.ErrorCode.SignInRequired) };
+            var types = new[] { MessageType.DropFilesRequest, MessageType.DropFilesResponse, MessageType.ListDropsRequest,
+                MessageType.ListDropsResponse, MessageType.ErrorResponse };
+
+            for (int i = 0; i < messages.Length; i++)
+            {
+                MessageType type;
+                Message message = ProtocolUtils.Convert(ProtocolUtils.CreateMessage(types[i], messages[i]), out type);
+                Assert.Equal(types[i], type);
+                Assert.IsType(messages[i].GetType(), message);
+                Assert.Equal(messages[i].Id, message.Id);
+            }
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("")]
+        [InlineData("talverio=;e30=")]
+        [InlineData("talverio=unknownType;e30=")]
+        [InlineData("talverio=dropFilesRequest")]
+        public void ConvertRejectsPayloadsWithoutAKnownAlias(string data)
+        {
             MessageType type;
-            var message = ProtocolUtils.Convert(ProtocolUtils.CreateMessage(MessageType.DropFilesRequest, request), out type);
-            Assert.Equal(MessageType.DropFilesRequest, type);
-            Assert.Equal("a.txt", Assert.IsType<DropFilesRequest>(message).Files[0]);
+            Assert.Null(ProtocolUtils.Convert(data, out type));
+            Assert.Equal(MessageType.Invalid, type);
         }
     }
 }
