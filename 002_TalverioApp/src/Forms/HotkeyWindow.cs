@@ -8,7 +8,7 @@ namespace Talverio.App.Forms
     /// <summary>
     /// Hidden window that receives WM_HOTKEY for the hotkeys registered on its handle.
     /// </summary>
-    public class HotkeyWindow : NativeWindow, IDisposable
+    public class HotkeyWindow : NativeWindow
     {
         public event EventHandler<KeyPressedEventArgs> HotkeyPressed;
 
@@ -27,11 +27,6 @@ namespace Talverio.App.Forms
                 long lParam = m.LParam.ToInt64();
                 HotkeyPressed(this, new KeyPressedEventArgs((ushort)(lParam & 0xFFFF), (int)((lParam >> 16) & 0xFFFF)));
             }
-        }
-
-        public void Dispose()
-        {
-            DestroyHandle();
         }
     }
 }
