@@ -19,7 +19,7 @@ namespace Talverio.Api
 		[JsonProperty("amount")]
 		public ulong Amount { get; internal set; }
 		/// <summary>
-		/// Holds milliseconds since the Unix epoch, as CreatedAt converts it.
+		/// Milliseconds since the Unix epoch; not mapped to JSON, since "createdAt" is CreatedAt.
 		/// </summary>
 		public long CreatedAtAsTicks { get; internal set; }
 		[JsonProperty("updatedAt")]
