@@ -274,10 +274,11 @@ namespace Talverio.App.Ui
             timer.AutoReset = false;
             timer.Elapsed += (sender, e) =>
             {
-                // Reference comparison against the shared static icon, which is how the code tells
-                // that the error state is still the one being shown.
+                // The tray's current icon handle is compared with the error icon's handle, which is
+                // how the code tells that the error state is still the one being shown.
                 if (TaskbarIcon.TrayIcon.Icon == ErrorIcon.Handle)
                 {
+                    TaskbarIcon.ClearNotifications();
                     ResetIcon();
                 }
             };
@@ -864,7 +865,7 @@ namespace Talverio.App.Ui
             if(Windroplr.AreUserCredentialsSet)
                 EnableUploadItems();
             // Keep an error icon visible; its own 5-second timer will reset it.
-            if(TaskbarIcon.Icon != ErrorIcon)
+            if(TaskbarIcon.TrayIcon.Icon != ErrorIcon.Handle)
                 ResetIcon();
         }
 
