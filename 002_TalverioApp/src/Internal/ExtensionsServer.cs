@@ -138,15 +138,29 @@ namespace Talverio.App.Internal {
                     // Compressed requests go up as one multi-file upload. Otherwise files are
                     // uploaded one at a time on this thread.
                     if (req.Compress) {
-                        _dropController.UploadMultipleFiles(req.Files.ToArray());
+                        // A refusal raises no OperationFinish, so it gets one error reply here. A
+                        // single refused file raises its event and also makes the call return false.
+                        bool refused = false;
+                        Action refuse = delegate {
+                            if (!refused && endpoint.IsPipeConnected) {
+                                var error = new ErrorResponse(req.Id, "The files were not uploaded.", ErrorResponse.ErrorCode.Unexpected);
+                                endpoint.Send(ProtocolUtils.CreateMessage<ErrorResponse>(MessageType.ErrorResponse, error));
+                            }
+                            refused = true;
+                        };
+                        _dropController.ZipFailed += delegate { refuse(); };
+                        _dropController.UploadTooLarge += delegate { refuse(); };
+                        if (!_dropController.UploadMultipleFiles(req.Files.ToArray())) {
+                            refuse();
+                        }
                     } else {
                         OperationFinishHandler operationHandler = null;
                         ManualResetEvent waitEvent = new ManualResetEvent(false);
                         DropCreationController _controller;
                         foreach (string filePath in req.Files) {
                             // The event is reset before each upload, so WaitOne blocks until that
-                            // file's OperationFinish fires. If no finish event is raised, this
-                            // thread waits forever.
+                            // file's OperationFinish fires. A file that UploadFile refuses raises
+                            // no finish event, so it is answered here and not waited for.
                             waitEvent.Reset();
                             _controller = _dropController;
                             // The wait handler is added only once. It is re-subscribed on every
@@ -159,7 +173,15 @@ namespace Talverio.App.Internal {
                                 };
                             }
                             _controller.OperationFinish += operationHandler;
-                            _dropController.UploadFile(filePath);
+                            if (!_dropController.UploadFile(filePath)) {
+                                if (endpoint.IsPipeConnected) {
+                                    var refusal = new DropFilesResponse(req.Id, FileUtils.Filename(filePath));
+                                    refusal.Finished = true;
+                                    refusal.Error = Strings.Error_Title_UploadFailed;
+                                    endpoint.Send(ProtocolUtils.CreateMessage<DropFilesResponse>(MessageType.DropFilesResponse, refusal));
+                                }
+                                continue;
+                            }
                             waitEvent.WaitOne();
                         }
                     }

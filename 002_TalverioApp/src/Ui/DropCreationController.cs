@@ -415,13 +415,14 @@ namespace Talverio.App.Ui
 		private void OnOperationFinish(object sender, EventArgs e)
 		{
 			// After a cancel currentUpload is null, so OperationFinish is not forwarded, but busy
-			// is still cleared and Clear raised.
+			// is still cleared and Clear raised. Busy is cleared first, so a handler may start the
+			// next upload.
+			this.IsBusy = false;
 			if (this.currentUpload != null && this.OperationFinish != null) {
 				this.currentUpload = null;
 				this.OperationFinish(sender, EventArgs.Empty);
 			}
 
-			this.IsBusy = false;
 			this.OnClear();
 		}
 		
