@@ -252,6 +252,20 @@ namespace Talverio.Tests
             CreateDropResult created = Run(service.UploadFileFromMemory("notes.txt", Encoding.UTF8.GetBytes("hello"), "text/plain", 0));
             Assert.Equal("notes.txt", created.Title);
             Assert.Equal(created.Code, Assert.Single(Run(service.ListDrops())).Code);
+
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, "twelve bytes");
+            try
+            {
+                Drop fromDisk = Run(service.ReadDrop(Run(service.UploadFileFromDisk(path)).Code));
+                Assert.Equal(Path.GetFileName(path), fromDisk.Title);
+                Assert.Equal("text/plain", fromDisk.Variant);
+                Assert.Equal(12U, fromDisk.Size);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
