@@ -80,6 +80,29 @@ namespace Talverio.Tests
             Assert.Equal(service.DefaultUserCredentials.Email, account.Email);
             Assert.Equal(AccountType.Regular, account.AccountType);
             Assert.Equal(0UL, account.DropCount);
+
+            // A service may answer without a Content-Length, in chunks.
+            var chunked = new HttpListener();
+            string endpoint = "http://127.0.0.1:" + StubFixture.FreePort() + "/";
+            chunked.Prefixes.Add(endpoint);
+            chunked.Start();
+            try
+            {
+                chunked.BeginGetContext(result =>
+                {
+                    HttpListenerResponse response = chunked.EndGetContext(result).Response;
+                    response.SendChunked = true;
+                    byte[] body = Encoding.UTF8.GetBytes("{\"email\":\"me@example.com\",\"type\":\"regular\"}");
+                    response.OutputStream.Write(body, 0, body.Length);
+                    response.Close();
+                }, null);
+                var fromChunks = SignedIn(new DefaultTalverioService("tests/1.0", new AppCredentials("app_2_publickey", "app_2_privatekey"), endpoint), "me@example.com", "secret");
+                Assert.Equal("me@example.com", Run(fromChunks.AccountDetails()).Email);
+            }
+            finally
+            {
+                chunked.Close();
+            }
         }
 
         [Fact]

@@ -49,6 +49,34 @@ namespace Talverio.Tests
             Assert.False(server.IsRunning);
         }
 
+        [Fact]
+        public void PipeCarriesTextAfterAFailedConnectAndAnEmptySend()
+        {
+            string pipeId = "TalverioTests_" + Guid.NewGuid().ToString("N");
+            string text = "a" + new string('é', 3000);
+            string received = null;
+            var arrived = new ManualResetEvent(false);
+            var server = new NamedPipeServer(pipeId);
+            server.RequestReceived += (s, e) => { received = e.Data; arrived.Set(); };
+            using (var client = new NamedPipeClient(pipeId))
+            {
+                Assert.Throws<System.IO.IOException>(() => client.Connect());
+                server.Start();
+                try
+                {
+                    ConnectWhenListening(client);
+                    client.Send("");
+                    client.Send(text);
+                    Assert.True(arrived.WaitOne(10000));
+                }
+                finally
+                {
+                    server.Stop();
+                }
+            }
+            Assert.Equal(text + "\r\n", received);
+        }
+
         private static void ConnectWhenListening(NamedPipeClient client)
         {
             for (int attempt = 0; ; attempt++)

@@ -262,16 +262,19 @@ namespace Talverio.Api
 
 			WaitCallback callback = delegate(object state) {
 				// A cancel that lands between queuing and running has already finished the
-				// operation, so the request is never sent.
-				if (IsFinished) {
-					return;
+				// operation, so the request is never sent. The check and the timer start share the
+				// lock with CancelWithCause, so a later cancel aborts the request instead.
+				lock (this) {
+					if (IsFinished) {
+						return;
+					}
+					// The timer and Watch start here, so time spent waiting in the pool queue is not
+					// charged to the timeout.
+					if (connectionTimer != null) {
+						connectionTimer.Start ();
+					}
+					Watch.Start ();
 				}
-				// The timer and Watch start here, so time spent waiting in the pool queue is not
-				// charged to the timeout.
-				if (connectionTimer != null) {
-					connectionTimer.Start ();
-				}
-				Watch.Start ();
 				Executor.ExecuteInBackground ();
 			};
 			ThreadPool.QueueUserWorkItem (callback);

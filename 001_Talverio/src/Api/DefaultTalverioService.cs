@@ -30,10 +30,10 @@ namespace Talverio.Api
         private static readonly uint DefaultDataTransferTimeout = 300000;   // 5min
 
         /// <summary>
-        /// Shared by all instances and incremented without locking, so ids from concurrent calls
-        /// may repeat.
+        /// Shared by all instances and incremented atomically, so ids from concurrent calls never
+        /// repeat.
         /// </summary>
-        public static ulong OpCounter = 0;
+        public static long OpCounter = 0;
 
         public uint ConnectionTimeout { get; set; }
 
@@ -90,7 +90,7 @@ namespace Talverio.Api
             UserAgent = userAgent;
 
             // Connection timeout applies per operation through SetupTimeouts. DataTransferTimeout
-            // is stored here, but the shown code does not pass it to operations.
+            // becomes each request's read and write timeout.
             ConnectionTimeout = DefaultConnectionTimeout;
             DataTransferTimeout = DefaultDataTransferTimeout;
         }
@@ -512,8 +512,8 @@ namespace Talverio.Api
 
             // We're doing timeouts on our own...
             webRequest.Timeout = -1;
-            // The read and write timeout is likewise disabled and left to the operation.
-            webRequest.ReadWriteTimeout = -1;
+            // A stalled read or write of the body fails after DataTransferTimeout; zero waits forever.
+            webRequest.ReadWriteTimeout = DataTransferTimeout > 0 ? (int)DataTransferTimeout : -1;
 
             if (Proxy != null)
             {
@@ -554,7 +554,7 @@ namespace Talverio.Api
         protected string CreateOperationId( string operation)
         {
             // Pre-increment means the first id is "name:1".
-            return operation + ":" + ++OpCounter;
+            return operation + ":" + System.Threading.Interlocked.Increment(ref OpCounter);
         }
         
     }

@@ -20,7 +20,7 @@ namespace Talverio.Api
 		{
 			request.Headers ["x-talverio-amount"] = filter.Amount.ToString();
 			request.Headers ["x-talverio-startindex"] = filter.Offset.ToString();
-			request.Headers ["x-talverio-type"] = filter.Type.ToString().ToLower();
+			request.Headers ["x-talverio-type"] = filter.Type.ToString().ToLowerInvariant();
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace Talverio.Api
 				collection.Add ("offset", filter.Offset.ToString ());
 
 			if (filter.Type != ListFilter.FilterType.All)
-				collection.Add ("type", filter.Type.ToString ().ToLower ());
+				collection.Add ("type", filter.Type.ToString ().ToLowerInvariant ());
 
 			return collection;
 		}

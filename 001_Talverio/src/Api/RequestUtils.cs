@@ -41,12 +41,13 @@ namespace Talverio.Api
 	    }
 	
 	    /// <summary>
-	    /// The watch is null until the transfer starts. Example: 51200 bytes in 500 ms gives 102400
+	    /// The watch is null until the transfer starts, and no rate shows before a millisecond has
+	    /// passed. Example: 51200 bytes in 500 ms gives 102400
 	    /// B/s, which prints as "100.0KB/s".
 	    /// </summary>
 	    public static string TransferRateAsString(Stopwatch watch, ProgressEventArgs e)
 	    {
-		    if (watch == null)
+		    if (watch == null || watch.ElapsedMilliseconds == 0)
 			    return "n/a";
 
 		    double rate = (((float)e.Transferred * 1000.0f) / watch.ElapsedMilliseconds);
@@ -126,8 +127,8 @@ namespace Talverio.Api
 	
 	    public static void WriteToRequestBody(HttpWebRequest request, byte[] rawData)
 	    {
-		    Stream dataStream = request.GetRequestStream();
-		    dataStream.Write(rawData, 0, rawData.Length);
+		    using (Stream dataStream = request.GetRequestStream())
+			    dataStream.Write(rawData, 0, rawData.Length);
 	    }
 	
 	    public static void SignRequest(AppCredentials appCredentials, UserCredentials userCredentials, HttpWebRequest request)
@@ -176,12 +177,10 @@ namespace Talverio.Api
 	    public static string ReadBodyAsUtf8String(HttpWebResponse response)
 	    {
 		    // Decoded as UTF-8 whatever charset the response declares.
-		    Stream body = response.GetResponseStream();
-		    StreamReader reader = new StreamReader(body, Encoding.UTF8);
-		    string content = reader.ReadToEnd();
-		    reader.Close ();
-		    body.Close (); // Also closes the WebResponse
-		    return content;
+		    // Closing the body also closes the WebResponse.
+		    using (Stream body = response.GetResponseStream())
+		    using (StreamReader reader = new StreamReader(body, Encoding.UTF8))
+			    return reader.ReadToEnd();
 	    }
 	}
 }

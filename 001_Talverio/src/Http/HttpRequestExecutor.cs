@@ -82,9 +82,9 @@ namespace Talverio.Http
 				fileStream   = new FileStream (pathToFile, FileMode.Open, FileAccess.Read)
 			};
 
-			// The check comes after the stream is opened. When it throws, the open FileStream is
-			// not handed back to anyone.
+			// The check comes after the stream is opened, so the stream is closed before it throws.
 			if (executor.fileStream.Length > int.MaxValue) {
+				executor.fileStream.Close ();
 				throw new WebException ("File too large", WebExceptionStatus.SendFailure);
 			}
 
@@ -214,9 +214,9 @@ namespace Talverio.Http
 			using (var response = (HttpWebResponse)request.GetResponse ()) {
 				byte[] bytes;
 
-				// A response with no Content-Length header reports -1. It is treated like an empty
-				// body and its stream is never read.
-				if (response.ContentLength > 0) {
+				// A response with no Content-Length header (chunked) reports -1, and its body is
+				// read to its end.
+				if (response.ContentLength != 0) {
 					bytes = ReadResponseContent (response);
 				} else {
 					bytes = EmptyByteArray;
@@ -237,7 +237,13 @@ namespace Talverio.Http
 					throw new WebException ($"Response content length exceeds limit: {int.MaxValue}", WebExceptionStatus.ReceiveFailure);
 				}
 
-				execDelegate.DownloadStarted ((uint)totalLength);
+				// An unknown length is reported as 0 and the body is gathered until the stream ends.
+				execDelegate.DownloadStarted ((uint)Math.Max (totalLength, 0));
+				if (totalLength < 0) {
+					var body = new MemoryStream ();
+					stream.CopyTo (body, ReadBufferSize);
+					return body.ToArray ();
+				}
 
 				var bytes = new Byte [totalLength];
 
@@ -279,7 +285,7 @@ namespace Talverio.Http
 
 			var e2 = e as WebException;
 			if (e2 == null) {
-				e2 = new WebException ("Failed to send data: " + e.Message, e, WebExceptionStatus.SendFailure, null);
+				e2 = new WebException ("Failed to receive data: " + e.Message, e, WebExceptionStatus.ReceiveFailure, null);
 			}
 
 			this.execDelegate.FinishWithError (e2);

@@ -119,6 +119,13 @@ namespace Talverio.Http
 
                         case Type.Default:
                         default:
+                            // DownloadDataAsync always sends GET, so another method goes out as an
+                            // upload with an empty body.
+                            if (method != "GET")
+                            {
+                                data = new byte[0];
+                                goto case Type.DataUploader;
+                            }
                             client.DownloadDataCompleted += (object sender, DownloadDataCompletedEventArgs e) =>
                                                                 {
                                         WebClient webClient = (WebClient) sender;

@@ -33,7 +33,13 @@ namespace Talverio.IO
                 Client = client;
                 Buffer = new byte [bufferSize];
                 CurrentData = new StringBuilder();                
+                Decoder = Encoding.UTF8.GetDecoder();
             }
+
+            /// <summary>
+            /// Keeps the bytes of a character that a chunk boundary splits until the next chunk.
+            /// </summary>
+            public Decoder Decoder { get; private set; }
 
             public byte[] Buffer {get; set;}
             public PipeStream Client {get; private set;}
@@ -73,8 +79,7 @@ namespace Talverio.IO
 
         public void Connect()
         {
-            // Connect can be called again, since IsConnected is never set to true here. Each call
-            // starts another read.
+            // A second call on a connected client does nothing, so only one read runs.
             if (!IsConnected)
             {
                 // Outgoing connection only when no stream was supplied to the constructor.
@@ -87,11 +92,16 @@ namespace Talverio.IO
                     }
                     catch (Exception exception)
                     {
+                        // The failed stream is dropped, so a later call connects anew.
+                        if (Client != null)
+                            Client.Dispose();
+                        Client = null;
                         throw new IOException("Error conecting to the pipe. See inner exception.", exception);
                     }
                 try 
                 {
                     ReadAsync();                    
+                    IsConnected = true;
                 }
                 catch (IOException exception)
                 {
@@ -190,6 +200,7 @@ namespace Talverio.IO
             {
                 Client = null;
                 Writer = null;
+                IsConnected = false;
                 // Subscribers are dropped, so a later reconnect needs them attached again.
                 dataReceived = null;                
                 dataWritten = null;
@@ -233,8 +244,8 @@ namespace Talverio.IO
         // Simple asynchronous write
         private void WriteAsync(string data)
         {
-            // A null or empty message, or a disconnected stream, is never written. It still stays
-            // queued, which blocks the messages behind it.
+            // A null or empty message, or a disconnected stream, is never written. It leaves the
+            // queue, so the messages behind it still go out.
             if (Client != null && Client.IsConnected && Client.CanWrite 
                     && !string.IsNullOrEmpty(data))
             {                
@@ -242,19 +253,33 @@ namespace Talverio.IO
                 // '\n'.
                 data = data + '\r' + '\n';
                 byte[] buffer = Encoding.UTF8.GetBytes(data);                
-                Client.BeginWrite(buffer, 0, buffer.Length, WriteCallback, null);
+                Client.BeginWrite(buffer, 0, buffer.Length, WriteCallback, Client);
+            }
+            else
+            {
+                Queue.Dequeue();
+                if (Queue.Count > 0)
+                    WriteAsync(Queue.Peek());
             }
         }
 
         // Writing complete, trigger event, send next message on queue
         private void WriteCallback(IAsyncResult result)
         { 
-            // Runs on an I/O thread. If Disconnect has already cleared Client, this throws.
-            Client.EndWrite(result);
-            Client.Flush();
+            // Runs on an I/O thread, on the stream the write began on. A write that a disconnect or
+            // a broken pipe ended still leaves the queue.
+            PipeStream pipeStream = (PipeStream) result.AsyncState;
+            try
+            {
+                pipeStream.EndWrite(result);
+                pipeStream.Flush();
 
-            if (dataWritten != null)
-                dataWritten(this, new System.EventArgs());
+                EventHandler<EventArgs> written = dataWritten;
+                if (written != null)
+                    written(this, new System.EventArgs());
+            }
+            catch (IOException) { }
+            catch (ObjectDisposedException) { }
 
             lock (Queue)
             {
@@ -283,7 +308,8 @@ namespace Talverio.IO
                 if (numBytes > 0) 
                 {
                     // Convert given bytes in buffer to string.
-                    string text = Encoding.UTF8.GetString(state.Buffer, 0, numBytes);
+                    char[] chars = new char[state.Decoder.GetCharCount(state.Buffer, 0, numBytes)];
+                    string text = new string(chars, 0, state.Decoder.GetChars(state.Buffer, 0, numBytes, chars, 0));
                     Array.Clear(state.Buffer, 0, numBytes);                    
 
                     // Append data until end string delimiter '\n' found.

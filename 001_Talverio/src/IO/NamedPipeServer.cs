@@ -128,13 +128,14 @@ namespace Talverio.IO
 
             while (isRunning)
             {            
+                NamedPipeServerStream server = null;
                 try
                 {
                     RemoveClosedConnections();
 
                     // A new server instance is opened for each connection. Every connected client
                     // holds one instance until it closes.
-                    NamedPipeServerStream server = new NamedPipeServerStream(PipeId, 
+                    server = new NamedPipeServerStream(PipeId, 
                                                                                 PipeDirection.InOut,
                                                                                 MaxPipeInstances < 1 ? DefaultMaxPipeInstances : MaxPipeInstances,
                                                                                 PipeTransmissionMode.Byte,
@@ -151,14 +152,16 @@ namespace Talverio.IO
                     client.DataReceived += OnClientDataReceived;
                     client.Connect();
                 }
-                catch (IOException exception)
+                catch (IOException)
                 {
-                    // Any IOException is rethrown with this message and ends the loop, which also
-                    // ends the thread.
-                    throw new IOException("The maximum number of server instances has been exceeded.", exception);
+                    // A failed connection or instance is dropped and the loop goes on serving.
+                    if (server != null)
+                        server.Dispose();
                 }
                 catch (ThreadAbortException)
                 {
+                    if (server != null)
+                        server.Dispose();
                     isRunning = false;
                     // The abort is cancelled so the loop can exit normally with the flag already
                     // cleared.

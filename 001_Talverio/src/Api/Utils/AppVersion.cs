@@ -19,9 +19,9 @@ namespace Talverio.Api.Utils
         }
 
         /// <summary>
-        /// A Version with an undefined build of -1 casts to 65535.
+        /// A Version with an undefined build of -1 gets build 0.
         /// </summary>
-        public AppVersion(Version version) : this((ushort)version.Major, (ushort) version.Minor, (ushort) version.Build) {}
+        public AppVersion(Version version) : this((ushort)version.Major, (ushort) version.Minor, (ushort) Math.Max(version.Build, 0)) {}
 
         public static AppVersion FromString(string version)
         {
@@ -65,8 +65,7 @@ namespace Talverio.Api.Utils
 
         public bool Equals(AppVersion that)
         {
-            // A null argument throws here. The == operator handles nulls before reaching it.
-            return major == that.major && minor == that.minor && build == that.build;
+            return (object)that != null && major == that.major && minor == that.minor && build == that.build;
 }
 
         /// <summary>
@@ -89,6 +88,8 @@ namespace Talverio.Api.Utils
 
         public static bool operator !=(AppVersion a, AppVersion b) { return !(a == b); }
 
+        public override int GetHashCode() { return (major << 16 | minor) ^ (build << 8); }
+
         /// <summary>
         /// Comparison order is major, then minor, then build. A lower minor overrides a higher
         /// build, so 1.2.9 is not greater than 1.3.0.
@@ -110,10 +111,9 @@ namespace Talverio.Api.Utils
         }
 
         /// <summary>
-        /// Defined as not equal and not greater, so a null operand compared with a non-null one
-        /// counts as less.
+        /// The mirror of the greater-than operator, so a null operand is never less.
         /// </summary>
-        public static bool operator <(AppVersion a, AppVersion b) { return !(a == b) && !(a > b); }
+        public static bool operator <(AppVersion a, AppVersion b) { return b > a; }
 
         public override string ToString()
         {
