@@ -89,9 +89,9 @@ namespace Talverio.App.Util
                     }
                     else if (File.Exists(file))
                     {
-                        // An empty directory path puts every loose file at the archive root, so
-                        // two files with the same name collide.
-                        zip.AddFile(file, "");
+                        // A loose file goes to the archive root; one whose name is already there goes
+                        // into a folder named after its own folder, so the two do not collide.
+                        zip.AddFile(file, zip.ContainsEntry(Path.GetFileName(file)) ? Path.GetFileName(Path.GetDirectoryName(file)) : "");
                     }
                 }
 

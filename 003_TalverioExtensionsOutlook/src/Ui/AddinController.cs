@@ -193,7 +193,8 @@ namespace Talverio.Extensions.Outlook.Ui
                     foreach (Attachment attachment in attachList)
                     {
                         // Attachments are matched to responses by FileName. One with no matching
-                        // key keeps its attachment and raises no warning.
+                        // key, such as a second one with a name already linked, keeps its
+                        // attachment and raises no warning.
                         if (dictUploaded.ContainsKey(attachment.FileName))
                         {
                             var file = dictUploaded[attachment.FileName];
@@ -203,6 +204,7 @@ namespace Talverio.Extensions.Outlook.Ui
                                 // The attachment is removed only after its link text has been
                                 // built.
                                 attachment.Delete();
+                                dictUploaded.Remove(attachment.FileName);
                             }
                             else
                             {
@@ -280,9 +282,16 @@ namespace Talverio.Extensions.Outlook.Ui
                 request.Compress = Settings.Default.ZipMultiple;
                 foreach (Attachment attachment in attachList)
                 {
-                    // All attachments go to one shared temp folder. Two with the same FileName are
-                    // written to the same path.
+                    // All attachments go to one shared temp folder. A second one with the same
+                    // FileName goes into a bundle from a folder of its own; sent alone it stays in the
+                    // mail, because its link could not be told from the first one's.
                     string filePath = Path.Combine(folderTemp, attachment.FileName);
+                    if (request.Files.Contains(filePath))
+                    {
+                        if (!request.Compress)
+                            continue;
+                        filePath = Path.Combine(Utils.CreateTemporaryFolder(Path.Combine(TempFolderName, request.Files.Count.ToString())), attachment.FileName);
+                    }
                     attachment.SaveAsFile(filePath);
                     request.Files.Add(filePath);
                 }
