@@ -84,7 +84,17 @@ namespace Talverio.App
             }
             else
             {
-                DefaultService.DefaultUserCredentials = new UserCredentials(a.Email, Settings.Default.HashedPassword);
+                string hashedPassword = Settings.Default.HashedPassword;
+                try
+                {
+                    hashedPassword = System.Text.Encoding.UTF8.GetString(System.Security.Cryptography.ProtectedData.Unprotect(
+                        Convert.FromBase64String(hashedPassword), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+                }
+                catch (Exception)
+                {
+                    // A hash stored unprotected by an earlier version is used as it is.
+                }
+                DefaultService.DefaultUserCredentials = new UserCredentials(a.Email, hashedPassword);
             }
         }
 
@@ -125,8 +135,16 @@ namespace Talverio.App
             if (locale != null)
             {
                 Logger.DebugFormat("Setting locale to: {0}.", locale);
-                Thread.CurrentThread.CurrentCulture = new CultureInfo(locale);
-                Thread.CurrentThread.CurrentUICulture = new CultureInfo(locale);
+                try
+                {
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo(locale);
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo(locale);
+                }
+                catch (CultureNotFoundException)
+                {
+                    // An unknown locale leaves the system's.
+                    Logger.ErrorFormat("Unknown locale: {0}.", locale);
+                }
             }
             else
             {
@@ -342,11 +360,25 @@ namespace Talverio.App
 					// "-upload=file;" are 13 characters, "-upload=files;" is 14.
 					if (arg.StartsWith("-upload=link;"))
 					{
-						DropCreationController.Default.ShortenLink(TextUtils.Base64Decode(arg.Substring(13)));
+						try
+						{
+							DropCreationController.Default.ShortenLink(TextUtils.Base64Decode(arg.Substring(13)));
+						}
+						catch (Exception e)
+						{
+							Logger.Debug("Failed to parse upload link argument '" + arg + "': " + e.Message);
+						}
 					} 
 					else if (arg.StartsWith("-upload=file;"))
 					{
-						DropCreationController.Default.UploadFile(TextUtils.Base64Decode(arg.Substring(13)));
+						try
+						{
+							DropCreationController.Default.UploadFile(TextUtils.Base64Decode(arg.Substring(13)));
+						}
+						catch (Exception e)
+						{
+							Logger.Debug("Failed to parse upload file argument '" + arg + "': " + e.Message);
+						}
 					}
 					else if (arg.StartsWith("-upload=files;"))
 					{
@@ -357,9 +389,8 @@ namespace Talverio.App
 						catch (Exception e)
 						{
 							Logger.Debug("Failed to parse upload files argument '" + arg + "': " + e.Message);
-							// One bad files argument ends parsing of all the remaining arguments,
-							// not just this one.
-							return;
+							// Only this argument is skipped; the rest are still parsed.
+							continue;
 						}
 
 						DropCreationController.Default.UploadMultipleFiles(files);

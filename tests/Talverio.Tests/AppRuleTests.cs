@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using Talverio.Api;
 using Talverio.App;
@@ -39,6 +41,17 @@ namespace Talverio.Tests
             drops[0].Views = 1;
             Assert.True(RecentDropCacheHelper.ConditionalUpdateRecentDropCache(drops));
             Assert.Equal(1UL, RecentDropCacheHelper.LoadRecentDropsFromCache()[0].Views);
+        }
+
+        [Fact]
+        public void ScreenshotPngHoldsExactlyTheSavedImage()
+        {
+            using (var bitmap = new Bitmap(40, 30))
+            using (var saved = new MemoryStream())
+            {
+                bitmap.Save(saved, ImageFormat.Png);
+                Assert.Equal(saved.ToArray(), ImageUtils.ConvertBitmapToPngByteArray(bitmap));
+            }
         }
 
         [Fact]

@@ -46,6 +46,8 @@ namespace Talverio.App.Gui
 
 		private delegate void ParameterlessDelegate();
 
+		private System.ComponentModel.PropertyChangedEventHandler settingsChanged;
+
 		private AccountWindow()
 		{
 			WindowUtils.SetTextRendering(this);
@@ -77,19 +79,21 @@ namespace Talverio.App.Gui
 
 			}
 
-			// Registered on every load and never removed, so the handler keeps this window
-			// reachable after it closes.
-			Talverio.App.Properties.Settings.Default.PropertyChanged += (pcs, pce) =>
+			// Registered on load and removed when the window closes, so a closed window is not
+			// kept reachable or redrawn.
+			settingsChanged = (pcs, pce) =>
 			{
 				if ("Account".Equals(pce.PropertyName))
 				{
 					this.UpdateAccountDetails();
 				}
 			};
+			Talverio.App.Properties.Settings.Default.PropertyChanged += settingsChanged;
 		}
 
 		private void Window_Closed(object sender, EventArgs e)
 		{
+			Talverio.App.Properties.Settings.Default.PropertyChanged -= settingsChanged;
 			lock (windowMutex)
 			{
 				windowInstance = null;
@@ -153,6 +157,7 @@ namespace Talverio.App.Gui
 
 				this.createdLabel.Content = "No account configured...";
 				this.dropCountLabel.ResizeHeight(0);
+				this.teamInfoPanel.Visibility = System.Windows.Visibility.Collapsed;
 			}
 			else
 			{

@@ -194,6 +194,9 @@ namespace Talverio.App.Gui
         /// </summary>
         private void UploadTextWindow_Closed(object sender, EventArgs e)
         {
+            // The shared controller outlives the window, so its handlers are removed here.
+            dropCreationController.Busy -= this.UploadGateway_Busy;
+            dropCreationController.Clear -= this.UploadGateway_Clear;
             lock (windowMutex)
             {
                 windowInstance = null;

@@ -32,7 +32,8 @@ namespace Talverio.App.Gui
         private static readonly BitmapImage DisabledBackgroundImage = new BitmapImage(new Uri("pack://application:,,,/Talverio;component/Resources/dropzone.png"));
 
         private static readonly ImageBrush EnabledBackground = new ImageBrush(EnabledBackgroundImage);
-        private static readonly ImageBrush DisabledBackground = new ImageBrush(DisabledBackgroundImage);
+        // The same art, dimmed, shows that uploads are disabled.
+        private static readonly ImageBrush DisabledBackground = new ImageBrush(DisabledBackgroundImage) { Opacity = 0.5 };
 
         /// <summary>
         /// Unlike the composer, there is no lock here, so Instance is expected to be called only
@@ -133,7 +134,7 @@ namespace Talverio.App.Gui
                     Settings.Default.DropTargetX = ScreenUtils.WorkAreaLeft(true);
                     Settings.Default.Save();
                 }
-                else if (Settings.Default.DropTargetX + this.Width > ScreenUtils.WorkAreaRight(true) - this.Width)
+                else if (Settings.Default.DropTargetX + this.Width > ScreenUtils.WorkAreaRight(true))
                 {
                     Settings.Default.DropTargetX = ScreenUtils.WorkAreaRight(true) - this.Width;
                     Settings.Default.Save();
@@ -144,7 +145,7 @@ namespace Talverio.App.Gui
                     Settings.Default.DropTargetY = ScreenUtils.WorkAreaTop(true);
                     Settings.Default.Save();
                 }
-                else if (Settings.Default.DropTargetY + this.Height > ScreenUtils.WorkAreaBottom(true) - this.Height)
+                else if (Settings.Default.DropTargetY + this.Height > ScreenUtils.WorkAreaBottom(true))
                 {
                     Settings.Default.DropTargetY = ScreenUtils.WorkAreaBottom(true) - this.Height;
                     Settings.Default.Save();
@@ -311,11 +312,13 @@ namespace Talverio.App.Gui
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();
+            // The drag loop generally swallows the mouse-up, so the position is saved once DragMove
+            // returns.
+            Window_MouseLeftButtonUp(sender, e);
         }
 
         private void Window_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // The position is saved on mouse-up, after DragMove has returned from the drag loop.
             Settings.Default.DropTargetX = this.Left;
             Settings.Default.DropTargetY = this.Top;
             Settings.Default.Save();

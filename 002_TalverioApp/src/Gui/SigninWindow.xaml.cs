@@ -324,7 +324,9 @@ namespace Talverio.App.Gui
             if (op.IsSuccessful)
             {
                 accountDetails = op.Result;
-                Settings.Default.HashedPassword = credentials.HashedPassword;
+                // The hash signs every request, so it is stored protected for this Windows user.
+                Settings.Default.HashedPassword = Convert.ToBase64String(System.Security.Cryptography.ProtectedData.Protect(
+                    System.Text.Encoding.UTF8.GetBytes(credentials.HashedPassword), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
                 Settings.Default.Account = op.Result;
                 Settings.Default.Save();
                 Windroplr.UpdateServiceUserCredentialsFromSettings();

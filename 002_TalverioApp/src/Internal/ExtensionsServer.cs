@@ -70,6 +70,8 @@ namespace Talverio.App.Internal {
             // The message is decoded before the credentials check, because the error reply needs
             // the request id.
             Message message = ProtocolUtils.Convert(args.Data, out type);
+            if (message != null)
+                requestId = message.Id;
             Logger.DebugFormat("New request data:[{0}].", args.Data);
             
             // Without credentials every request type is refused with an error reply, and a tray
@@ -163,16 +165,15 @@ namespace Talverio.App.Internal {
                             // no finish event, so it is answered here and not waited for.
                             waitEvent.Reset();
                             _controller = _dropController;
-                            // The wait handler is added only once. It is re-subscribed on every
-                            // pass, so after n files it is attached n times; setting an
-                            // already-set event does no harm.
+                            // The wait handler is added only once, and removed with the event
+                            // released after the last file.
                             if (operationHandler == null) {
                                 operationHandler = delegate(object senderObj, EventArgs uploadArgs)
                                 {
                                     waitEvent.Set();
                                 };
+                                _controller.OperationFinish += operationHandler;
                             }
-                            _controller.OperationFinish += operationHandler;
                             if (!_dropController.UploadFile(filePath)) {
                                 if (endpoint.IsPipeConnected) {
                                     var refusal = new DropFilesResponse(req.Id, FileUtils.Filename(filePath));
@@ -184,6 +185,8 @@ namespace Talverio.App.Internal {
                             }
                             waitEvent.WaitOne();
                         }
+                        _dropController.OperationFinish -= operationHandler;
+                        waitEvent.Close();
                     }
                 } else {
                     // An empty file list is reported to the caller through the catch below as an

@@ -195,9 +195,13 @@ namespace Talverio.App.Ui
 					return false;
 				
 				// currentUpload is cleared at once, so progress and finish callbacks still
-				// arriving from the cancelled operation are dropped by the null checks in the On*
-				// handlers.
-				currentUpload.Cancel();
+				// arriving from the cancelled operation are dropped by the checks in the On*
+				// handlers. While files are still being zipped there is no operation yet: the
+				// finished archive is then not uploaded, and Clear is raised here.
+				if (currentUpload != null)
+					currentUpload.Cancel();
+				else
+					OnClear();
 				currentUpload = null;
 				
 				this.IsBusy = false;
@@ -308,6 +312,13 @@ namespace Talverio.App.Ui
 				// one of the branches below releases it.
 				archiver.ZipComplete += delegate(object s, ZipSuccessfulEventArgs e) {
 					try {
+						// A cancel during zipping has already released the busy state.
+						if (!IsBusy)
+						{
+							DeleteTemp(e.File);
+							return;
+						}
+
 						// Check account limit
 						if (!DropCreationController.IsFileSizeUnderCurrentAccountLimit(e.File))
 						{
@@ -332,7 +343,8 @@ namespace Talverio.App.Ui
 						}
 					} catch (Exception ex) {
 						Logger.Debug("Internal error:" + (ex != null ? ex.Message : ""));
-						IsBusy = false;
+						Unlock();
+						DeleteTemp(e.File);
 					}
 				};
 				archiver.ZipFailed += delegate(object s, EventArgs e) {
@@ -348,7 +360,8 @@ namespace Talverio.App.Ui
 					archiver.ZipAsynchronously();
 				} catch (Exception ex) {
 					Logger.Debug("Internal error:" + (ex != null ? ex.Message : ""));
-					IsBusy = false;
+					Unlock();
+					return false;
 				}
 				
 				return true;
@@ -414,9 +427,11 @@ namespace Talverio.App.Ui
 
 		private void OnOperationFinish(object sender, EventArgs e)
 		{
-			// After a cancel currentUpload is null, so OperationFinish is not forwarded, but busy
-			// is still cleared and Clear raised. Busy is cleared first, so a handler may start the
-			// next upload.
+			// Only the current operation's finish counts: one cancelled earlier that finishes
+			// while a newer upload runs is ignored. Busy is cleared first, so a handler may start
+			// the next upload.
+			if (sender != this.currentUpload)
+				return;
 			this.IsBusy = false;
 			if (this.currentUpload != null && this.OperationFinish != null) {
 				this.currentUpload = null;
@@ -475,7 +490,8 @@ namespace Talverio.App.Ui
 				catch (Exception ex)
 				{
 					Logger.Debug("Internal error:" + (ex != null ? ex.Message : ""));
-					this.IsBusy = false;
+					Unlock();
+					return false;
 				}
 
 				return true;

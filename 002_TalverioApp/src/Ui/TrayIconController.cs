@@ -558,6 +558,11 @@ namespace Talverio.App.Ui
         }
 
 
+        private void RecentDrops_SigninClick(object sender, RoutedEventArgs e)
+        {
+            SigninWindow.Instance.Activate();
+        }
+
         /// <summary>
         /// Runs every time the menu opens. Signed-out users get a sign-in entry in place of the
         /// recent list, and the upload items are disabled.
@@ -587,10 +592,9 @@ namespace Talverio.App.Ui
             {
                 recentDrops.Header = I18n.Strings.Menu_RecentDrops_Signin;
                 recentDrops.IsEnabled = true;
-                // This adds another Click handler on every open while signed out, so one click can
-                // open the sign-in window several times; Activate on the shared instance makes
-                // repeats harmless.
-                recentDrops.Click += (rdcs, rdce) => SigninWindow.Instance.Activate();
+                // Removed before it is added, so each open leaves exactly one Click handler.
+                recentDrops.Click -= RecentDrops_SigninClick;
+                recentDrops.Click += RecentDrops_SigninClick;
 
                 screenshot.IsEnabled = false;
                 composer.IsEnabled = false;

@@ -137,8 +137,8 @@ namespace Talverio.App.Util
         {
             if( IsDisabled )
             {
-                // With animations disabled the color is left unchanged rather than set to the
-                // target.
+                // Disabled animations still set the color, so the element always ends at the target.
+                element.SetValue( System.Windows.Documents.TextElement.ForegroundProperty, new SolidColorBrush( targetColor ) );
                 return;
             }
 
@@ -474,9 +474,8 @@ namespace Talverio.App.Util
                 Storyboard  repositionStoryboard = new Storyboard();
                 if( willResizeWidth )
                 {
-                    // The offset is still measured from element.Width, not originSize, so the
-                    // window centers against the size the element reports.
-                    double deltaWidth = targetSize.Width - element.Width;
+                    // The offset is measured from originSize, the size the animation starts from.
+                    double deltaWidth = targetSize.Width - originSize.Width;
                     DoubleAnimation repositionLeftAnimation = new DoubleAnimation();
                     repositionLeftAnimation.From = new Double?( windowToCenter.Left );
                     repositionLeftAnimation.To = new Double?( windowToCenter.Left - (deltaWidth / 2) );
@@ -492,7 +491,7 @@ namespace Talverio.App.Util
                 }
                 if( willResizeHeight )
                 {
-                    double deltaHeight = targetSize.Height - element.Height;
+                    double deltaHeight = targetSize.Height - originSize.Height;
                     DoubleAnimation repositionTopAnimation = new DoubleAnimation();
                     repositionTopAnimation.From = new Double?( windowToCenter.Top );
                     repositionTopAnimation.To = new Double?( windowToCenter.Top - (deltaHeight / 2) );

@@ -35,10 +35,8 @@ namespace Talverio.App.Util
                 encoder.Frames.Add( outputFrame );
                 encoder.Save( stream );
 
-                // GetBuffer returns the whole internal buffer, so the array can be longer than the
-                // encoded JPEG and end in unused zero bytes; callers must not assume its length
-                // equals the data length.
-                return stream.GetBuffer();
+                // ToArray copies only the encoded bytes, so the length is the data length.
+                return stream.ToArray();
             }
         }
 
@@ -50,9 +48,8 @@ namespace Talverio.App.Util
         public static byte[] RawDataWithFormat( Bitmap image, ImageFormat format ) {
             using ( MemoryStream stream = new MemoryStream() ) {
                 image.Save( stream, format );
-                // As with the JPEG path, the returned array is the stream's internal buffer and
-                // may carry trailing bytes past the saved image.
-                return stream.GetBuffer();
+                // As with the JPEG path, the returned array holds exactly the saved image.
+                return stream.ToArray();
             }
         }
 
@@ -92,12 +89,12 @@ namespace Talverio.App.Util
         /// </summary>
         /// <param name="region"></param>
         /// <param name="del"></param>
-        public static R TakeScreenshot<R>( Rect region, ProcessBitmapDelegate<R> del, Double dpiX = 96, Double dpiY = 96 ) {
+        public static R TakeScreenshot<R>( Rect region, ProcessBitmapDelegate<R> del, Double dpiX = 1, Double dpiY = 1 ) {
             // reposition according to the actual real dpi
             int x = Convert.ToInt32(region.Left * dpiX);
-            // Region is multiplied by the given scale, so with dpiX = 1.25 a region at Left 100
-            // and Width 200 captures from pixel 125 over 250 pixels; the defaults of 96 only make
-            // sense if callers pass a factor rather than a raw DPI value.
+            // Region is multiplied by the given scale factor, so with dpiX = 1.25 a region at Left
+            // 100 and Width 200 captures from pixel 125 over 250 pixels; the defaults of 1 keep it
+            // as it is.
             int y = Convert.ToInt32(region.Top * dpiY);
             int width = Convert.ToInt32(region.Width * dpiX);
             int height = Convert.ToInt32(region.Height * dpiY);

@@ -52,10 +52,8 @@ namespace Talverio.App.Util
 			// through wherever WPF draws nothing.
 			hwndSource.CompositionTarget.BackgroundColor = Color.FromArgb(0, 0, 0, 0);
 
-			var myGraphics = System.Drawing.Graphics.FromHwnd(hwndTopLevelWindow);
-			float x = myGraphics.DpiX;
-			float y = myGraphics.DpiY;
-			return new Point(x, y);
+			using (var myGraphics = System.Drawing.Graphics.FromHwnd(hwndTopLevelWindow))
+				return new Point(myGraphics.DpiX, myGraphics.DpiY);
 		}
 
 		public static double DpiCorrectedX(double dimension, Point dpi)
@@ -77,9 +75,12 @@ namespace Talverio.App.Util
 				var hwndSource = HwndSource.FromHwnd(hwndTopLevelWindow);
 				hwndSource.CompositionTarget.BackgroundColor = Color.FromArgb(0, 0, 0, 0);
 
-				var myGraphics = System.Drawing.Graphics.FromHwnd(hwndTopLevelWindow);
-				float dpiX = myGraphics.DpiX;
-				float dpiY = myGraphics.DpiY;
+				float dpiX, dpiY;
+				using (var myGraphics = System.Drawing.Graphics.FromHwnd(hwndTopLevelWindow))
+				{
+					dpiX = myGraphics.DpiX;
+					dpiY = myGraphics.DpiY;
+				}
 
 				NativeMethods.MARGINS margins;
 				margins.cxLeftWidth = 0;

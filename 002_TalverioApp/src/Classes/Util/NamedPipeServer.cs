@@ -109,12 +109,13 @@ namespace Talverio.App.Classes.Util
             isRunning = true;
             while( isRunning )
             {
+                NamedPipeServerStream npss = null;
                 try
                 {
                     // Each pass creates a fresh server instance, and the listener loops back at
                     // once, so up to MaxPipeInstances clients can be served at the same time;
                     // creating one more fails with IOException.
-                    NamedPipeServerStream npss = new NamedPipeServerStream( PipeId, PipeDirection.InOut, ( MaxPipeInstances < 1 ? DefaultMaxPipeInstances : MaxPipeInstances ), PipeTransmissionMode.Byte, PipeOptions.WriteThrough | PipeOptions.Asynchronous );
+                    npss = new NamedPipeServerStream( PipeId, PipeDirection.InOut, ( MaxPipeInstances < 1 ? DefaultMaxPipeInstances : MaxPipeInstances ), PipeTransmissionMode.Byte, PipeOptions.WriteThrough | PipeOptions.Asynchronous );
 
                     // Blocks this thread until a client connects; Stop gets it out of here only by
                     // aborting the thread.
@@ -128,10 +129,12 @@ namespace Talverio.App.Classes.Util
                 {
                     // After this the loop retries straight away with no delay.
                     Logger.Debug( "The maximum number of server instances has been exceeded." + ex?.Message );
+                    npss?.Dispose();
                 }
                 catch( ThreadAbortException ex )
                 {
                     Logger.Debug( "Thread was aborted." + ex?.Message );
+                    npss?.Dispose();
                     isRunning = false;
                     // ResetAbort cancels the abort so execution reaches the log line after the
                     // loop rather than ending the thread at once.
