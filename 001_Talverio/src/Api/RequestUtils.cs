@@ -42,8 +42,7 @@ namespace Talverio.Api
 	
 	    /// <summary>
 	    /// The watch is null until the transfer starts, and no rate shows before a millisecond has
-	    /// passed. Example: 51200 bytes in 500 ms gives 102400
-	    /// B/s, which prints as "100.0KB/s".
+	    /// passed. Example: 51200 bytes in 500 ms gives 102400 B/s, which prints as "100.0KB/s".
 	    /// </summary>
 	    public static string TransferRateAsString(Stopwatch watch, ProgressEventArgs e)
 	    {
