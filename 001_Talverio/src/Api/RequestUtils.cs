@@ -108,10 +108,10 @@ namespace Talverio.Api
 	    /// </summary>
 	    public static string ToQueryString (NameValueCollection nvc)
 	    {
-		    Converter<string, string> temp = delegate(string key) {
+		    Converter<string, string> formatPair = delegate(string key) {
 				return String.Format("{0}={1}", TextUtils.UrlEncode(key), TextUtils.UrlEncode(nvc[key]));
 			};
-		    return String.Join("&", Array.ConvertAll(nvc.AllKeys, temp));
+		    return String.Join("&", Array.ConvertAll(nvc.AllKeys, formatPair));
 	    }
 	
 	    /// <summary>

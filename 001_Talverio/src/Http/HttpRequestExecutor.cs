@@ -270,12 +270,12 @@ namespace Talverio.Http
 
 			// Any exception that is not a WebException is wrapped as SendFailure, with the
 			// original kept as the inner exception.
-			var e2 = e as WebException;
-			if (e2 == null) {
-				e2 = new WebException ("Failed to send data: " + e.Message, e, WebExceptionStatus.SendFailure, null);
+			var webException = e as WebException;
+			if (webException == null) {
+				webException = new WebException ("Failed to send data: " + e.Message, e, WebExceptionStatus.SendFailure, null);
 			}
 
-			this.execDelegate.FinishWithError (e2);
+			this.execDelegate.FinishWithError (webException);
 		}
 
 		protected virtual void HandleDownloadException (Exception e)
@@ -283,12 +283,12 @@ namespace Talverio.Http
 			if (aborted)
 				this.Cleanup ();
 
-			var e2 = e as WebException;
-			if (e2 == null) {
-				e2 = new WebException ("Failed to receive data: " + e.Message, e, WebExceptionStatus.ReceiveFailure, null);
+			var webException = e as WebException;
+			if (webException == null) {
+				webException = new WebException ("Failed to receive data: " + e.Message, e, WebExceptionStatus.ReceiveFailure, null);
 			}
 
-			this.execDelegate.FinishWithError (e2);
+			this.execDelegate.FinishWithError (webException);
 		}
 	}
 }

@@ -110,73 +110,9 @@ namespace Talverio.IO
             }
         }
 
-        public event EventHandler<DataReceivedEventArgs> DataReceived 
-        {
-            add { 
-                    EventHandler<DataReceivedEventArgs> handler = dataReceived;
-                    EventHandler<DataReceivedEventArgs> comparand;
-                    EventHandler<DataReceivedEventArgs> newHandler;
-                        do
-                        {
-                            comparand = handler;
-                            newHandler = (EventHandler<DataReceivedEventArgs>)System.Delegate.Combine(comparand, value);
-                            handler = System.Threading.Interlocked.CompareExchange<EventHandler<DataReceivedEventArgs>>(ref dataReceived, 
-                                                                                                                    newHandler, 
-                                                                                                                    comparand);
-                        }
-                        while (handler != comparand);
-                }
+        public event EventHandler<DataReceivedEventArgs> DataReceived;
 
-            remove {
-                        EventHandler<DataReceivedEventArgs> handler = dataReceived;
-                    EventHandler<DataReceivedEventArgs> comparand;
-                    EventHandler<DataReceivedEventArgs> newHandler;
-                        do
-                        {
-                                comparand = handler;
-                                newHandler = (EventHandler<DataReceivedEventArgs>) System.Delegate.Remove(comparand, value);
-                                handler = System.Threading.Interlocked.CompareExchange<EventHandler<DataReceivedEventArgs>>(ref dataReceived, 
-                                                                                                            newHandler, 
-                                                                                                            comparand);
-                        }
-                while (handler != comparand);
-        }
-        }
-        EventHandler <DataReceivedEventArgs> dataReceived;
-
-        public event EventHandler <EventArgs> DataWritten
-        {
-            add { 
-                    EventHandler<EventArgs> handler = dataWritten;
-                    EventHandler<EventArgs> comparand;
-                    EventHandler<EventArgs> newHandler;
-                        do
-                        {
-                            comparand = handler;
-                            newHandler = (EventHandler<EventArgs>)System.Delegate.Combine(comparand, value);
-                            handler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref dataWritten, 
-                                                                                                                newHandler, 
-                                                                                                                comparand);
-                        }
-                        while (handler != comparand);
-            }
-
-            remove {
-                        EventHandler<EventArgs> handler = dataWritten;
-                    EventHandler<EventArgs> comparand;
-                    EventHandler<EventArgs> newHandler;
-                        do
-                        {
-                                comparand = handler;
-                                newHandler = (EventHandler<EventArgs>) System.Delegate.Remove(comparand, value);
-                                handler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref dataWritten, 
-                                                                                                        newHandler, 
-                                                                                                        comparand);
-                        }
-                while (handler != comparand);
-        }
-        }
-        EventHandler <EventArgs> dataWritten;
+        public event EventHandler<EventArgs> DataWritten;
 
         public class DataReceivedEventArgs : EventArgs
         {
@@ -202,8 +138,8 @@ namespace Talverio.IO
                 Writer = null;
                 IsConnected = false;
                 // Subscribers are dropped, so a later reconnect needs them attached again.
-                dataReceived = null;                
-                dataWritten = null;
+                DataReceived = null;                
+                DataWritten = null;
             }
         }
 
@@ -274,7 +210,7 @@ namespace Talverio.IO
                 pipeStream.EndWrite(result);
                 pipeStream.Flush();
 
-                EventHandler<EventArgs> written = dataWritten;
+                EventHandler<EventArgs> written = DataWritten;
                 if (written != null)
                     written(this, new System.EventArgs());
             }
@@ -318,13 +254,13 @@ namespace Talverio.IO
                         state.CurrentData.Append(letter);
                         if (letter == '\n')
                         {
-                            if(dataReceived != null)
+                            if(DataReceived != null)
                             {
                                 try
                                 {
                                     // The delivered line still includes its trailing "\r\n".
                                     // Handler exceptions are swallowed so reading continues.
-                                    dataReceived(this, new DataReceivedEventArgs(state.CurrentData.ToString()));
+                                    DataReceived(this, new DataReceivedEventArgs(state.CurrentData.ToString()));
                                 }
                                 catch (Exception) { }
                             }

@@ -14,41 +14,7 @@ namespace Talverio.IO
         /// </summary>
         private static readonly int DefaultMaxPipeInstances = 200;
 
-        EventHandler<RequestReceivedEventArgs> requestReceived;
-        /// <summary>
-        /// The add and remove accessors retry a compare-exchange until no other thread has changed
-        /// the handler list in between, so concurrent subscriptions are not lost.
-        /// </summary>
-        public event EventHandler<RequestReceivedEventArgs> RequestReceived {
-            add { 
-                    EventHandler<RequestReceivedEventArgs> handler = requestReceived;
-                    EventHandler<RequestReceivedEventArgs> comparand;
-                    EventHandler<RequestReceivedEventArgs> newHandler;
-                        do
-                        {
-                            comparand = handler;
-                            newHandler = (EventHandler<RequestReceivedEventArgs>)System.Delegate.Combine(comparand, value);
-                            handler = System.Threading.Interlocked.CompareExchange<EventHandler<RequestReceivedEventArgs>>(ref requestReceived, 
-                                                                                                                    newHandler, 
-                                                                                                                    comparand);
-                        }
-                        while (handler != comparand);
-            }
-
-            remove { EventHandler<RequestReceivedEventArgs> handler = requestReceived;
-                    EventHandler<RequestReceivedEventArgs> comparand;
-                    EventHandler<RequestReceivedEventArgs> newHandler;
-                        do
-                        {
-                                comparand = handler;
-                                newHandler = (EventHandler<RequestReceivedEventArgs>) System.Delegate.Remove(comparand, value);
-                                handler = System.Threading.Interlocked.CompareExchange<EventHandler<RequestReceivedEventArgs>>(ref requestReceived, 
-                                                                                                            newHandler, 
-                                                                                                            comparand);
-                        }
-                while (handler != comparand);
-        }
-        }
+        public event EventHandler<RequestReceivedEventArgs> RequestReceived;
 
         public string PipeId { get; private set; }
         public int MaxPipeInstances { get; set; }
@@ -114,7 +80,7 @@ namespace Talverio.IO
             { 
                 MainThread = null;
                 // Clients are always disconnected and cleared, even if the abort failed.
-                ClosedAllClients();
+                CloseAllClients();
             }
         }
 
@@ -170,7 +136,7 @@ namespace Talverio.IO
             }
         }
 
-        private void ClosedAllClients()
+        private void CloseAllClients()
         {
             foreach (NamedPipeClient client in Clients)
             {
@@ -210,12 +176,12 @@ namespace Talverio.IO
         private void  OnClientDataReceived(object sender, NamedPipeClient.DataReceivedEventArgs args)
         {
             // Empty lines and events with no subscribers are dropped.
-            if (requestReceived != null && !string.IsNullOrEmpty(args.Data))
+            if (RequestReceived != null && !string.IsNullOrEmpty(args.Data))
             {
                 try 
                 {
                     // The sender is the NamedPipeClient that raised DataReceived.
-                    requestReceived(this, new RequestReceivedEventArgs(args.Data, (NamedPipeClient)sender));
+                    RequestReceived(this, new RequestReceivedEventArgs(args.Data, (NamedPipeClient)sender));
                 }
                 catch(Exception e)
                 {

@@ -26,7 +26,7 @@ namespace Talverio.Internal.Protocol
         /// the split in ExtractInfo is unambiguous.
         /// </summary>
         public static readonly string messageTemplate = "talverio={0};{1}";
-        static readonly char[] comma = new char[] {'=', ';'};
+        static readonly char[] separators = new char[] {'=', ';'};
 
         public static string CreateMessage<T>(MessageType type, T data)
         {
