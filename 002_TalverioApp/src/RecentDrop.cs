@@ -54,7 +54,7 @@ namespace Talverio.App
                 {
                     Code = components[0],
                     Url = components[1],
-                    Type = StringToLinkType(components[2]),
+                    Type = StringToDropType(components[2]),
                     Title = TextUtils.Base64Decode(components[3]),
                     Views = Convert.ToUInt64(components[4])
                 };
@@ -64,7 +64,7 @@ namespace Talverio.App
             }
         }
 
-        public static DropType StringToLinkType(String s) {
+        public static DropType StringToDropType(String s) {
             return (DropType)Enum.Parse(typeof(DropType), s, true);
         }
 

@@ -82,8 +82,7 @@ namespace Talverio.App.Gui
             this.ContextMenu = TrayIconController.ContextMenu;
             TrayIconController.TaskbarIcon.TrayLeftMouseUp += (sender, e) => ToggleVisibility();
 
-            EventHandler<KeyPressedEventArgs> onKeyPressed = KeyboardHook_KeyPressed;
-            HotkeyHelper.SetupHotkeysAndDisplayErrorsIfFailed(HotkeyController, onKeyPressed);
+            HotkeyHelper.SetupHotkeysAndDisplayErrorsIfFailed(HotkeyController, KeyboardHook_KeyPressed);
 
             // A Windows Forms timer ticks on the thread that created it, so FadeTimerTick can
             // change Opacity without dispatching.
@@ -247,7 +246,7 @@ namespace Talverio.App.Gui
             }
             else
             {
-                ShowSignupWindow();
+                ShowSigninWindow();
             }
         }
 
@@ -409,7 +408,7 @@ namespace Talverio.App.Gui
 
         #endregion
 
-        private void FadeTimerTick(object sender, EventArgs eArgs)
+        private void FadeTimerTick(object sender, EventArgs e)
         {
             if (fadingIn)
             {
@@ -432,15 +431,15 @@ namespace Talverio.App.Gui
             }
         }
 
-        private void ShowSignupWindow()
+        private void ShowSigninWindow()
         {
             this.Opacity = 0.0f;
             fadingIn = false;
 
-            SigninWindow signupWindow = SigninWindow.Instance;
+            SigninWindow signinWindow = SigninWindow.Instance;
             // Whatever the outcome of sign-in, the user gets feedback: an error if credentials are
             // still missing, otherwise the startup notice.
-            signupWindow.Closed += (s, e) => {
+            signinWindow.Closed += (s, e) => {
                 if (!Windroplr.AreUserCredentialsSet)
                 {
                     NotificationController.Error(Strings.Error_Title_AccountNotConfigured, Strings.Error_Message_AccountNotConfigured);
@@ -450,7 +449,7 @@ namespace Talverio.App.Gui
                     ShowStartupNotification();
                 }
             };
-            signupWindow.Activate();
+            signinWindow.Activate();
         }
 
         private void HandleFirstRun()
@@ -491,7 +490,7 @@ namespace Talverio.App.Gui
             public int flags;
         }
 
-        private void Window_SourceInitialized(object sender, EventArgs ea)
+        private void Window_SourceInitialized(object sender, EventArgs e)
         {
             HwndSource hwndSource = (HwndSource)PresentationSource.FromVisual((Window)sender);
             hwndSource.AddHook(DragHook);

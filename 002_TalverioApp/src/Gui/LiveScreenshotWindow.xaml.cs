@@ -183,14 +183,14 @@ namespace Talverio.App.Gui
 
             if (spacePressed)
             {
-                double tempW = width - rectangle.Width;
-                left = currentX < initialX ? left - tempW : left + tempW;
-                initialX = currentX < initialX ? initialX - tempW : initialX + tempW;
+                double widthDifference = width - rectangle.Width;
+                left = currentX < initialX ? left - widthDifference : left + widthDifference;
+                initialX = currentX < initialX ? initialX - widthDifference : initialX + widthDifference;
                 width = rectangle.Width;
 
-                double tempH = height - rectangle.Height;
-                top = currentY < initialY ? top - tempH : top + tempH;
-                initialY = currentY < initialY ? initialY - tempH : initialY + tempH;
+                double heightDifference = height - rectangle.Height;
+                top = currentY < initialY ? top - heightDifference : top + heightDifference;
+                initialY = currentY < initialY ? initialY - heightDifference : initialY + heightDifference;
                 height = rectangle.Height;
 
                 positionLabel.Content = "(" + (int)(currentX * dpiFactorX) + ", " + (int)(currentY * dpiFactorY) + ")";

@@ -26,7 +26,7 @@ namespace Talverio.App.Gui
 
         private delegate void ParameterlessDelegate();
 
-        private delegate void SwitchToUiStateDelegate(State state);
+        private delegate void SwitchUiToStateDelegate(State state);
 
         private static readonly object windowMutex = new object();
 
@@ -424,7 +424,7 @@ namespace Talverio.App.Gui
         {
             if (!Dispatcher.CheckAccess())
             {
-                SwitchToUiStateDelegate s = new SwitchToUiStateDelegate(SwitchUiToState);
+                SwitchUiToStateDelegate s = new SwitchUiToStateDelegate(SwitchUiToState);
                 Dispatcher.BeginInvoke(s, new object[] { state });
                 return;
             }

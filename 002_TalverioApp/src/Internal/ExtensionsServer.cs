@@ -105,8 +105,8 @@ namespace Talverio.App.Internal {
             try {
                 if (req.Files.Count > 0)
                 {
-                    DropCreationController _dropController = new DropCreationController();
-                    _dropController.UploadProgress += delegate(object senderObj, ProgressEventArgs uploadArgs)
+                    DropCreationController dropController = new DropCreationController();
+                    dropController.UploadProgress += delegate(object senderObj, ProgressEventArgs uploadArgs)
                     {
                         if (endpoint.IsPipeConnected) {
                             CreateDropOperation operation = (CreateDropOperation)senderObj;
@@ -117,7 +117,7 @@ namespace Talverio.App.Internal {
                             endpoint.Send(ProtocolUtils.CreateMessage<DropFilesResponse>(MessageType.DropFilesResponse, response));
                         }
                     };
-                    _dropController.OperationFinish += delegate(object senderObj, EventArgs uploadArgs)
+                    dropController.OperationFinish += delegate(object senderObj, EventArgs uploadArgs)
                     {
                         if (endpoint.IsPipeConnected) {
                             CreateDropOperation operation = (CreateDropOperation)senderObj;
@@ -150,21 +150,19 @@ namespace Talverio.App.Internal {
                             }
                             refused = true;
                         };
-                        _dropController.ZipFailed += delegate { refuse(); };
-                        _dropController.UploadTooLarge += delegate { refuse(); };
-                        if (!_dropController.UploadMultipleFiles(req.Files.ToArray())) {
+                        dropController.ZipFailed += delegate { refuse(); };
+                        dropController.UploadTooLarge += delegate { refuse(); };
+                        if (!dropController.UploadMultipleFiles(req.Files.ToArray())) {
                             refuse();
                         }
                     } else {
                         OperationFinishHandler operationHandler = null;
                         ManualResetEvent waitEvent = new ManualResetEvent(false);
-                        DropCreationController _controller;
                         foreach (string filePath in req.Files) {
                             // The event is reset before each upload, so WaitOne blocks until that
                             // file's OperationFinish fires. A file that UploadFile refuses raises
                             // no finish event, so it is answered here and not waited for.
                             waitEvent.Reset();
-                            _controller = _dropController;
                             // The wait handler is added only once, and removed with the event
                             // released after the last file.
                             if (operationHandler == null) {
@@ -172,9 +170,9 @@ namespace Talverio.App.Internal {
                                 {
                                     waitEvent.Set();
                                 };
-                                _controller.OperationFinish += operationHandler;
+                                dropController.OperationFinish += operationHandler;
                             }
-                            if (!_dropController.UploadFile(filePath)) {
+                            if (!dropController.UploadFile(filePath)) {
                                 if (endpoint.IsPipeConnected) {
                                     var refusal = new DropFilesResponse(req.Id, FileUtils.Filename(filePath));
                                     refusal.Finished = true;
@@ -185,7 +183,7 @@ namespace Talverio.App.Internal {
                             }
                             waitEvent.WaitOne();
                         }
-                        _dropController.OperationFinish -= operationHandler;
+                        dropController.OperationFinish -= operationHandler;
                         waitEvent.Close();
                     }
                 } else {
@@ -205,10 +203,10 @@ namespace Talverio.App.Internal {
 
         private void ProcessListDrops(ListDropsRequest req, NamedPipeClient endpoint) {
             try {
-                DropCreationController _controller = new DropCreationController();
+                DropCreationController controller = new DropCreationController();
                 // The operation is created before the finish handler is attached, and Execute runs
                 // only after, so the completion cannot be missed.
-                ListDropsOperation operation = _controller.TalverioService.ListDrops(new ListFilter(), null);
+                ListDropsOperation operation = controller.TalverioService.ListDrops(new ListFilter(), null);
                 operation.OperationFinish += delegate(object senderObj, EventArgs uploadArgs)
                 {
                     if (endpoint.IsPipeConnected) {

@@ -377,7 +377,7 @@ namespace Talverio.App.Ui
             // cancel upload
             cancelUpload = new MenuItem();
             cancelUpload.Icon = MenuCancelIcon;
-            cancelUpload.Click += (s2, e2) => DropCreationController.CancelCurrentUpload();
+            cancelUpload.Click += (s, e) => DropCreationController.CancelCurrentUpload();
             
             // recent drops
             recentDrops = new MenuItem();
@@ -813,12 +813,12 @@ namespace Talverio.App.Ui
             item.Header = panel;
             item.Icon = ImageForDrop(drop);
 
-            MenuItem openBox = new MenuItem();
-            openBox.Header = I18n.Strings.Menu_Drop_View;
-            openBox.Icon = new Image { Source = MenuDropOpen };
-            openBox.Click += (s, e) =>  IntegrationUtil.OpenInBrowser(drop.Url);
+            MenuItem viewDrop = new MenuItem();
+            viewDrop.Header = I18n.Strings.Menu_Drop_View;
+            viewDrop.Icon = new Image { Source = MenuDropOpen };
+            viewDrop.Click += (s, e) =>  IntegrationUtil.OpenInBrowser(drop.Url);
 
-            item.Items.Add(openBox);
+            item.Items.Add(viewDrop);
 
             MenuItem copyLink = new MenuItem();
             copyLink.Header = I18n.Strings.Menu_Drop_Copy;
@@ -831,13 +831,13 @@ namespace Talverio.App.Ui
             item.Items.Add(copyLink);
             item.Items.Add(new Separator());
 
-            MenuItem destroyBox = new MenuItem();
-            destroyBox.Header = I18n.Strings.Menu_Drop_Delete;
-            destroyBox.Icon = new Image{ Source = MenuDropDelete };
+            MenuItem deleteDrop = new MenuItem();
+            deleteDrop.Header = I18n.Strings.Menu_Drop_Delete;
+            deleteDrop.Icon = new Image{ Source = MenuDropDelete };
             // The drop is removed from the cache and the menu immediately, before the delete
             // request finishes. A failed delete only shows an error tip; the local entry is not
             // restored.
-            destroyBox.Click += (s, e) => 
+            deleteDrop.Click += (s, e) => 
             {
                 RecentDropCacheHelper.RemoveFromCache(drop.Code);
                 ReloadRecentDropsFromCache();
@@ -853,7 +853,7 @@ namespace Talverio.App.Ui
                 };
                 op.Execute();
             };
-            item.Items.Add(destroyBox);
+            item.Items.Add(deleteDrop);
 
             return item;
         }
@@ -1041,9 +1041,6 @@ namespace Talverio.App.Ui
         /// </summary>
         void DropCreationController_UploadFinish(object sender, ProgressEventArgs e)
         {
-            CreateDropOperation op = (CreateDropOperation)sender;
-            string rate = RequestUtils.UploadTransferRateAsString(op, e);
-
             BumpIconProgress(100);
 
             trayIconPopup.UpdateText(I18n.Strings.Tray_Processing);

@@ -35,12 +35,12 @@ namespace Talverio.App.Util
 		{
 			// The handle is only non-zero once the window has been shown or its source created;
 			// before that the style change has no window to act on.
-			WindowInteropHelper zHelper = new WindowInteropHelper(window);
+			WindowInteropHelper helper = new WindowInteropHelper(window);
 			// The current extended style is read and OR-ed so that other extended style bits
 			// already set on the window are kept.
-			int exStyle = (int)NativeMethods.GetWindowLong(zHelper.Handle, (int)NativeMethods.GetWindowLongFields.GWL_EXSTYLE);
+			int exStyle = (int)NativeMethods.GetWindowLong(helper.Handle, (int)NativeMethods.GetWindowLongFields.GWL_EXSTYLE);
 			exStyle |= (int)NativeMethods.ExtendedWindowStyles.WS_EX_TOOLWINDOW;
-			NativeMethods.SetWindowLong(zHelper.Handle, (int)NativeMethods.GetWindowLongFields.GWL_EXSTYLE, exStyle);
+			NativeMethods.SetWindowLong(helper.Handle, (int)NativeMethods.GetWindowLongFields.GWL_EXSTYLE, exStyle);
 		}
 
 		// http://connect.microsoft.com/VisualStudio/feedback/details/516033/windows-forms-graphics-dpix-mis-reports-96-when-windows-is-in-120dpi-and-a-form-is-present

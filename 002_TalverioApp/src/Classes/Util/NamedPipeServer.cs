@@ -109,32 +109,32 @@ namespace Talverio.App.Classes.Util
             isRunning = true;
             while( isRunning )
             {
-                NamedPipeServerStream npss = null;
+                NamedPipeServerStream serverStream = null;
                 try
                 {
                     // Each pass creates a fresh server instance, and the listener loops back at
                     // once, so up to MaxPipeInstances clients can be served at the same time;
                     // creating one more fails with IOException.
-                    npss = new NamedPipeServerStream( PipeId, PipeDirection.InOut, ( MaxPipeInstances < 1 ? DefaultMaxPipeInstances : MaxPipeInstances ), PipeTransmissionMode.Byte, PipeOptions.WriteThrough | PipeOptions.Asynchronous );
+                    serverStream = new NamedPipeServerStream( PipeId, PipeDirection.InOut, ( MaxPipeInstances < 1 ? DefaultMaxPipeInstances : MaxPipeInstances ), PipeTransmissionMode.Byte, PipeOptions.WriteThrough | PipeOptions.Asynchronous );
 
                     // Blocks this thread until a client connects; Stop gets it out of here only by
                     // aborting the thread.
-                    npss.WaitForConnection();
+                    serverStream.WaitForConnection();
 
                     // didn't receive the pipe in the function call because it
                     // might vary and WaitCallback only takes one argument
-                    ThreadPool.QueueUserWorkItem( new WaitCallback( ProcessClient ), npss );
+                    ThreadPool.QueueUserWorkItem( new WaitCallback( ProcessClient ), serverStream );
                 }
                 catch( IOException ex )
                 {
                     // After this the loop retries straight away with no delay.
                     Logger.Debug( "The maximum number of server instances has been exceeded." + ex?.Message );
-                    npss?.Dispose();
+                    serverStream?.Dispose();
                 }
                 catch( ThreadAbortException ex )
                 {
                     Logger.Debug( "Thread was aborted." + ex?.Message );
-                    npss?.Dispose();
+                    serverStream?.Dispose();
                     isRunning = false;
                     // ResetAbort cancels the abort so execution reaches the log line after the
                     // loop rather than ending the thread at once.
@@ -161,7 +161,7 @@ namespace Talverio.App.Classes.Util
 
                 try
                 {
-                    using( StreamReader sr = new StreamReader( stream ) )
+                    using( StreamReader reader = new StreamReader( stream ) )
                     {
                         // Read all arguments and add them to our list
                         List<string> args = new List<string>();
@@ -169,7 +169,7 @@ namespace Talverio.App.Classes.Util
                         // its end, or this worker never finishes.
                         while( stream.IsConnected )
                         {
-                            string request = sr.ReadLine();
+                            string request = reader.ReadLine();
                             // Blank lines and the null returned at end of stream are both skipped,
                             // so an empty request raises no event.
                             if( !String.IsNullOrEmpty( request ) )
