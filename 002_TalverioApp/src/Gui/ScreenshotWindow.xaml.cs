@@ -119,10 +119,9 @@ namespace Talverio.App.Gui
 
             // Space only arms move mode. Escape and every other key close the overlay without
             // capturing.
-            Key key = e.Key;
-            if (key != Key.Escape)
+            if (e.Key != Key.Escape)
             {
-                if (key == Key.Space)
+                if (e.Key == Key.Space)
                 {
                     // While Space is held, dragging moves the selection instead of resizing it.
                     // See Window_MouseMove.
@@ -130,7 +129,7 @@ namespace Talverio.App.Gui
                     return;
                 }
             }
-            base.Close();
+            Close();
         }
 
         private void Window_LostFocus(object sender, RoutedEventArgs e)
@@ -140,8 +139,7 @@ namespace Talverio.App.Gui
 
         private void Window_KeyUp(object sender, KeyEventArgs e)
         {
-            Key key = e.Key;
-            if (key != Key.Space)
+            if (e.Key != Key.Space)
             {
                 return;
             }

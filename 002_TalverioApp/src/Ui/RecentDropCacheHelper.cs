@@ -83,16 +83,16 @@ namespace Talverio.App.Ui
         }
 
         public static List<RecentDrop> LoadRecentDropsFromCache() {
-            int num = Settings.Default.RecentDrops == null ? 0 : (int)Settings.Default.RecentDrops.Count;
+            int count = Settings.Default.RecentDrops == null ? 0 : Settings.Default.RecentDrops.Count;
             List<RecentDrop> recent;
-            if(num == 0) {
-                recent = new List<RecentDrop>(num);
+            if(count == 0) {
+                recent = new List<RecentDrop>(count);
             } else {
-                recent = new List<RecentDrop>(num);
+                recent = new List<RecentDrop>(count);
                 // Lines that fail to parse are skipped, so the result may be shorter than the
                 // stored collection.
-                foreach(string temp in Settings.Default.RecentDrops) {
-                    RecentDrop drop = RecentDrop.UnmarshalFromString(temp);
+                foreach(string line in Settings.Default.RecentDrops) {
+                    RecentDrop drop = RecentDrop.UnmarshalFromString(line);
                     if(drop != null) {
                         recent.Add(drop);
                     }

@@ -117,8 +117,8 @@ namespace Talverio.App.Util
             }
 
             DoubleAnimation animation = new DoubleAnimation();
-            animation.From              = new Double?( progress.Value );
-            animation.To                = new Double?( target );
+            animation.From              = progress.Value;
+            animation.To                = target;
             animation.Duration          = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
             animation.EasingFunction    = config.Easing;
             DoubleAnimation.SetDesiredFrameRate( animation, config.FrameRate );
@@ -150,7 +150,7 @@ namespace Talverio.App.Util
             ColorAnimation animation = new ColorAnimation();
             // No From is given, so the animation starts from the current Foreground color;
             // Foreground has to be a SolidColorBrush for the Color path to resolve.
-            animation.To                = new Color?( targetColor );
+            animation.To                = targetColor;
             animation.Duration          = new Duration(TimeSpan.FromMilliseconds( config.Duration ) );
             animation.EasingFunction    = config.Easing;
             // Same effect as SetDesiredFrameRate, written through the dependency property.
@@ -194,8 +194,8 @@ namespace Talverio.App.Util
             }
 
             DoubleAnimation animation = new DoubleAnimation();
-            animation.From              = new Double?( element.Opacity );
-            animation.To                = new Double?( 0.0d );
+            animation.From              = element.Opacity;
+            animation.To                = 0.0d;
             animation.Duration          = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
             animation.EasingFunction    = config.Easing;
             DoubleAnimation.SetDesiredFrameRate( animation, config.FrameRate );
@@ -238,8 +238,8 @@ namespace Talverio.App.Util
             }
 
             DoubleAnimation animation = new DoubleAnimation();
-            animation.From              = new Double?( element.Opacity );
-            animation.To                = new Double?( 1.0d );
+            animation.From              = element.Opacity;
+            animation.To                = 1.0d;
             animation.Duration          = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
             animation.EasingFunction    = config.Easing;
             DoubleAnimation.SetDesiredFrameRate( animation, config.FrameRate );
@@ -316,8 +316,8 @@ namespace Talverio.App.Util
             if( willResizeWidth )
             {
                 DoubleAnimation resizeWidthAnimation = new DoubleAnimation();
-                resizeWidthAnimation.From = new Double?( element.Width );
-                resizeWidthAnimation.To = new Double?( targetSize.Width );
+                resizeWidthAnimation.From = element.Width;
+                resizeWidthAnimation.To = targetSize.Width;
                 resizeWidthAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                 resizeWidthAnimation.EasingFunction = config.Easing;
                 DoubleAnimation.SetDesiredFrameRate( resizeWidthAnimation, config.FrameRate );
@@ -331,8 +331,8 @@ namespace Talverio.App.Util
             if( willResizeHeight )
             {
                 DoubleAnimation resizeHeightAnimation = new DoubleAnimation();
-                resizeHeightAnimation.From = new Double?( element.Height );
-                resizeHeightAnimation.To = new Double?( targetSize.Height );
+                resizeHeightAnimation.From = element.Height;
+                resizeHeightAnimation.To = targetSize.Height;
                 resizeHeightAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                 resizeHeightAnimation.EasingFunction = config.Easing;
                 DoubleAnimation.SetDesiredFrameRate( resizeHeightAnimation, config.FrameRate );
@@ -352,8 +352,8 @@ namespace Talverio.App.Util
                     // center stays put; going from 300 to 400 wide moves Left by -50.
                     double deltaWidth = targetSize.Width - element.Width;
                     DoubleAnimation repositionLeftAnimation = new DoubleAnimation();
-                    repositionLeftAnimation.From = new Double?( windowToCenter.Left );
-                    repositionLeftAnimation.To = new Double?( windowToCenter.Left - (deltaWidth / 2) );
+                    repositionLeftAnimation.From = windowToCenter.Left;
+                    repositionLeftAnimation.To = windowToCenter.Left - (deltaWidth / 2);
                     repositionLeftAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                     repositionLeftAnimation.EasingFunction = config.Easing;
                     DoubleAnimation.SetDesiredFrameRate( repositionLeftAnimation, config.FrameRate );
@@ -367,8 +367,8 @@ namespace Talverio.App.Util
                 {
                     double deltaHeight = targetSize.Height - element.Height;
                     DoubleAnimation repositionTopAnimation = new DoubleAnimation();
-                    repositionTopAnimation.From = new Double?( windowToCenter.Top );
-                    repositionTopAnimation.To = new Double?( windowToCenter.Top - (deltaHeight / 2) );
+                    repositionTopAnimation.From = windowToCenter.Top;
+                    repositionTopAnimation.To = windowToCenter.Top - (deltaHeight / 2);
                     repositionTopAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                     repositionTopAnimation.EasingFunction = config.Easing;
                     DoubleAnimation.SetDesiredFrameRate( repositionTopAnimation, config.FrameRate );
@@ -390,7 +390,7 @@ namespace Talverio.App.Util
         /// <summary>
         /// Second version of resize, since we can't read the actual size of a window (it's not reliable)
         /// </summary>
-        public static void Resize2( FrameworkElement element, Size originSize, Size targetSize, Window windowToCenter = null, AnimationParams config = null )
+        public static void ResizeFromOrigin( FrameworkElement element, Size originSize, Size targetSize, Window windowToCenter = null, AnimationParams config = null )
         {
             int countSizeMissing = 0;
             if( Double.IsNaN( element.Width ) )
@@ -442,8 +442,8 @@ namespace Talverio.App.Util
             if( willResizeWidth )
             {
                 DoubleAnimation resizeWidthAnimation = new DoubleAnimation();
-                resizeWidthAnimation.From = new Double?( originSize.Width );
-                resizeWidthAnimation.To = new Double?( targetSize.Width );
+                resizeWidthAnimation.From = originSize.Width;
+                resizeWidthAnimation.To = targetSize.Width;
                 resizeWidthAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                 resizeWidthAnimation.EasingFunction = config.Easing;
                 DoubleAnimation.SetDesiredFrameRate( resizeWidthAnimation, config.FrameRate );
@@ -457,8 +457,8 @@ namespace Talverio.App.Util
             if( willResizeHeight )
             {
                 DoubleAnimation resizeHeightAnimation = new DoubleAnimation();
-                resizeHeightAnimation.From = new Double?( originSize.Height );
-                resizeHeightAnimation.To = new Double?( targetSize.Height );
+                resizeHeightAnimation.From = originSize.Height;
+                resizeHeightAnimation.To = targetSize.Height;
                 resizeHeightAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                 resizeHeightAnimation.EasingFunction = config.Easing;
                 DoubleAnimation.SetDesiredFrameRate( resizeHeightAnimation, config.FrameRate );
@@ -477,8 +477,8 @@ namespace Talverio.App.Util
                     // The offset is measured from originSize, the size the animation starts from.
                     double deltaWidth = targetSize.Width - originSize.Width;
                     DoubleAnimation repositionLeftAnimation = new DoubleAnimation();
-                    repositionLeftAnimation.From = new Double?( windowToCenter.Left );
-                    repositionLeftAnimation.To = new Double?( windowToCenter.Left - (deltaWidth / 2) );
+                    repositionLeftAnimation.From = windowToCenter.Left;
+                    repositionLeftAnimation.To = windowToCenter.Left - (deltaWidth / 2);
                     repositionLeftAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                     // Unlike Resize, the window moves use the default frame rate instead of
                     // config.FrameRate.
@@ -493,8 +493,8 @@ namespace Talverio.App.Util
                 {
                     double deltaHeight = targetSize.Height - originSize.Height;
                     DoubleAnimation repositionTopAnimation = new DoubleAnimation();
-                    repositionTopAnimation.From = new Double?( windowToCenter.Top );
-                    repositionTopAnimation.To = new Double?( windowToCenter.Top - (deltaHeight / 2) );
+                    repositionTopAnimation.From = windowToCenter.Top;
+                    repositionTopAnimation.To = windowToCenter.Top - (deltaHeight / 2);
                     repositionTopAnimation.Duration = new Duration( TimeSpan.FromMilliseconds( config.Duration ) );
                     repositionTopAnimation.EasingFunction = config.Easing;
 

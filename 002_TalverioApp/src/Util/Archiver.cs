@@ -70,7 +70,7 @@ namespace Talverio.App.Util
             {
                 // Stays null unless the only input is a directory, which makes Zip fall back to a
                 // dated "Archive" name.
-                var archiveName = (string)null;
+                string archiveName = null;
 
                 foreach (var file in Files)
                 {
