@@ -174,8 +174,6 @@ namespace Talverio.Extensions.Outlook.Ui
                 return;
             }
 
-            int numOrgAttachments = email.Attachments.Count;
-
             bool showWarning = false;
             var zipMultiple = Settings.Default.ZipMultiple;
             var isPlain = (email.BodyFormat == OlBodyFormat.olFormatPlain);
@@ -221,8 +219,8 @@ namespace Talverio.Extensions.Outlook.Ui
                     // In zip mode only the first entry is read. Its key, the file name reported by
                     // the core, becomes the link text for all attachments.
                     enumerator.MoveNext();
-                    var url = enumerator.Current;
-                    var file = dictUploaded[url];
+                    var fileName = enumerator.Current;
+                    var file = dictUploaded[fileName];
                     if (!file.Failed)
                     {
                         // remove all attachments added
@@ -232,7 +230,7 @@ namespace Talverio.Extensions.Outlook.Ui
                             // replaces them all.
                             attachment.Delete();
                         }
-                        results.Append(Utils.CreateAttachListItem(url, file.Data, isPlain));
+                        results.Append(Utils.CreateAttachListItem(fileName, file.Data, isPlain));
                     }
                     else 
                     {
@@ -273,8 +271,6 @@ namespace Talverio.Extensions.Outlook.Ui
 
             try
             {
-                EventHandler<NamedPipeClient.DataReceivedEventArgs> dataReceived = null;
-
                 string folderTemp = Utils.CreateTemporaryFolder(TempFolderName);
 
                 // Build request for Talverio
@@ -310,7 +306,7 @@ namespace Talverio.Extensions.Outlook.Ui
                 {
                     // The handler is attached before Connect and Send, so a reply arriving at once
                     // is still handled.
-                    client.DataReceived += dataReceived += (sender, args) =>
+                    client.DataReceived += (sender, args) =>
                     {
                         // Read the response from the server
                         MessageType msgType = MessageType.DropFilesRequest;

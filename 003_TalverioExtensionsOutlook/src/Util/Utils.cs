@@ -42,7 +42,7 @@ namespace Talverio.Extensions.Outlook.Util
 			}
 		}
 
-        #region Tempoary Helpers
+        #region Temporary Helpers
 
         /// <summary>
         /// The same folder is reused on every call, and files already in it are kept.
@@ -78,12 +78,12 @@ namespace Talverio.Extensions.Outlook.Util
         /// <summary>
         /// Returns an empty string when the label or the items are empty.
         /// </summary>
-        public static string CreateAttachList(string attachementsLabel, string items, bool plain)
+        public static string CreateAttachList(string attachmentsLabel, string items, bool plain)
         {
-            if (!string.IsNullOrEmpty(attachementsLabel) && !string.IsNullOrEmpty(items))
+            if (!string.IsNullOrEmpty(attachmentsLabel) && !string.IsNullOrEmpty(items))
             {
                 var schema = !plain ? Resources.schema_html_attachList : Resources.schema_plain_attachList;
-                return string.Format(schema, attachementsLabel, items);
+                return string.Format(schema, attachmentsLabel, items);
             }
 
             return string.Empty;
